@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zalrania.MobileVR.Exploration;
 using UnityEngine.EventSystems;
-using Dreamteck.Splines;
 using Zalrania.Play;
 using UnityEngine.Events;
 

@@ -13,8 +13,8 @@ public static class SettingsValues {
 		if (!PlayerPrefs.HasKey ("magicWindowEnabled")) {
 			PlayerPrefs.SetInt ("magicWindowEnabled", 0);
 		}
-		if (!PlayerPrefs.HasKey ("autoGazeEnabled")) {
-			PlayerPrefs.SetInt ("autoGazeEnabled", 0);
+		if (!PlayerPrefs.HasKey ("isAutoGazeEnabled")) {
+			PlayerPrefs.SetInt ("isAutoGazeEnabled", 0);
 		}
 		if (!PlayerPrefs.HasKey ("controllerHeight")) {
 			PlayerPrefs.SetInt ("controllerHeight", 170);

@@ -259,12 +259,17 @@ namespace Zalrania.Deck
 
 			FetchManager fetchManager = new FetchManager();
 			yield return fetchManager.GetUpdatedModels(DeviceInfo.GetDefaultEndpointDomain());
+			if (fetchManager.updatedModels == null)
+			{
+				loadingScreen.SetActive(false);
+				yield break;
+			}
 
 
 			// for all retreived model that have some update, act accordingly
 			foreach (KeyValuePair<string, UpdatedModel> entry in fetchManager.updatedModels)
 			{
-				fetchManager.UpdateModel(StorageManager.GetModelKey(entry.Value.modelId), entry.Value);
+				fetchManager.UpdateModel(entry.Value.modelId, entry.Value);
 
 				yield return null;
 			}

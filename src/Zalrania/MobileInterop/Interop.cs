@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using SimpleJSON;
 using UnityEngine.Events;
 using UnityEngine.XR;
 

@@ -12,10 +12,7 @@ using Zalrania.MobileVR;
 using Zalrania.MobileInterop;
 using Zalrania.Utils.Tools;
 using Zalrania.DeepLinker;
-using Zalrania.IO;
-using Zalrania.IO.Local;
 using UnityEngine.Events;
-using Zalrania.Core.ModelsManager;
 
 namespace Zalrania.Play {
 public class PlayManager : MonoBehaviour

@@ -1,4 +1,5 @@
 using Zalrania.MobileVR.Play;
+using Zalrania.Fetch;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

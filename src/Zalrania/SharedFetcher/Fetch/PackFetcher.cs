@@ -30,7 +30,7 @@ namespace Zalrania.SharedFetcher.Fetch
 			this.packKey = StorageManager.GetPackKey(this.packId);
 			this.packPath = StorageManager.GetPackPath(this.packKey);
 
-			this.totalFileCounter = 4;
+			this.totalFileCounter = 5;
 
 			this.onFetchProgress += this.HandleProgress;
 		}

@@ -117,7 +117,7 @@ namespace Zalrania.SharedFetcher.Tools
 			if (packMetadata.models.Count > 0)
 			{
 				var success = StorageManager.SaveTextFile(StorageManager.GetPackPath(packKey), "packdata", JsonUtility.ToJson(packMetadata));
-				if (success != StorageManager.Result.Success)
+				if (success != StorageManager.Result.SUCCESS)
 				{
 					Debug.LogError("FetchManager >> RemoveModel >> Cannot update Pack models list.");
 					return;
@@ -146,7 +146,7 @@ namespace Zalrania.SharedFetcher.Tools
 			if (packMetadata.models.Count > 0)
 			{
 				var success = StorageManager.SaveTextFile(StorageManager.GetPackPath(StorageManager.GetPackKey(packId)), "packdata", JsonUtility.ToJson(packMetadata));
-				if (success != StorageManager.Result.Success)
+				if (success != StorageManager.Result.SUCCESS)
 				{
 					Debug.LogError("FetchManager >> RemoveModel >> Cannot update Pack models list.");
 					return;
@@ -254,6 +254,11 @@ namespace Zalrania.SharedFetcher.Tools
 			if(packFetcher.status != Fetcher.ErrorSource.SUCCESS)
 			{
 				yield break;
+			}
+			if (modelFetcher != null && !packFetcher.packDescriptor.models.Contains(modelFetcher.modelDescriptor.key))
+			{
+				packFetcher.packDescriptor.models.Add(modelFetcher.modelDescriptor.key);
+				StorageManager.SaveTextFile(packFetcher.packPath, "packdata", JsonUtility.ToJson(packFetcher.packDescriptor));
 			}
 			onSuccess();
 		}

@@ -1,3 +1,23 @@
+// kub.bin layout (little-endian), as Parse reads it:
+//  header  u16 headerSize (11) | u32 firmware (multiple of 30) | u8 version (3) | u16 metaCount, metaCount*4 bytes skipped
+//          u32 n + n bytes textureName | u32 groupCount | u8 1 | groupCount*f32 group transparency (unused)
+//          9*f32 axis matrix mAabox (rows) | f32 scale s (kub units per metre; kub.scale = 1/s) | 3 bytes 0
+//          u8 vector3Encoding (index size 1-4) | u8 color32Encoding | u8 colorType | u8 0 | u32 blockCount (1)
+//          u32 vector3Count | u32 color32Count | u32 modelCount | u32 nodeCount
+//          u32 materialCount, each: u8 shader (KubShaderEnum 0-5), i32 texture (etc1.bin index, -1 none), u8 r,g,b,a
+//          i32 opaqueColorMaterial | i32 alphaColorMaterial (material indices drawn with vertex colours, -1 none)
+//  data    vector3Count * 3 kfloat (4-byte float with low bit of first byte 0, or 2 bytes with it 1: (int16-10000)/10000)
+//          color32Count * u8 r,g,b,a
+//  models  u8 flag (bit0 colours, bit1 uvs, bit2 uv2 in uv.z, bit3 one colour, bit4 one normal)
+//          u8 sameFlag (bits: vertices, normals, uvs, colours, triangles taken from model sameModel), if != 0 i32 sameModel
+//          u16 vertCount, vertCount vector3 indices | normals: 1 or vertCount indices | uvs: vertCount indices (x,y,uv2)
+//          colours: 1 or vertCount color32 indices | u32 strips (u16 runLength + indices), u32 fans (0), u32 triangles,
+//          3 indices each (u8 when vertCount <= 256, else u16); clockwise seen from the front, as Unity
+//  nodes   u32 model | 4 vector3 indices: X, Y, Z axes and translation (kub units); matrix = mAabox * [axes | t*scale]
+//  groups  u32 firstNode | u32 nodeCount | u32 material | u8 isBillboard  (one GameObject each)
+// Bounds = box of all node-transformed vertices * scale (metres); offset = its center; edges.bin holds f32 x,y,z
+// line end points in kub units relative to that center.
+
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -452,20 +472,22 @@ public class KubParser : ScriptableObject {
 		br.BaseStream.Seek(3, SeekOrigin.Current);
 
 
-		var vector3Bytes = ReadByte(); // enum_vector3Bytes
-		var colorBytes   = ReadByte(); // enum  colorBytes
+		kub.vector3Encoding = ReadByte(); // enum_vector3Bytes
+		kub.color32Encoding = ReadByte(); // enum  colorBytes
 		kub.colorType    = ReadByte();// enum  colorType
 		br.BaseStream.Seek(1, SeekOrigin.Current); // unknown
 		int blockCount   = (int)ReadUInt32();
+		kub.vector3Count = ReadUInt32();
+		kub.color32Count = ReadUInt32();
+		kub.modelCount   = ReadUInt32();
+		kub.nodeCount    = ReadUInt32();
 
-		/* 1 Pre Process */
-		try{
-			onPreKubParse.Invoke( kub );
-		}catch(Exception e){
-			Debug.LogError("Error while invoking onPreKubParse");
-			Debug.LogError(e);
-		}
-		yield return null;
+		/* materials */
+		kub.materials = new KubMaterial[ReadUInt32()];
+		for (int i = 0; i < kub.materials.Length; i++)
+			kub.materials[i] = new KubMaterial { shader = ReadByte(), texture = ReadInt32(), colorR = ReadByte(), colorG = ReadByte(), colorB = ReadByte(), colorA = ReadByte() };
+		kub.opaqueColorMaterial = ReadInt32();
+		kub.alphaColorMaterial  = ReadInt32();
 
 		/* fill vector3 data */
 		kub.vector3Data = new Vector3[kub.vector3Count];
@@ -483,7 +505,29 @@ public class KubParser : ScriptableObject {
 		kub.nodes = new KubNode[kub.nodeCount];
 		FillNodes(kub.nodeCount);
 
+		/* bounds of the transformed vertices; edges.bin is relative to their center */
+		Vector3 min = Vector3.one * float.MaxValue, max = Vector3.one * float.MinValue;
+		foreach (KubNode node in kub.nodes)
+			for (int v = 0; v < kub.models[node.model].GetVertCount(); v++) {
+				Vector3 p = node.transformMatrix.MultiplyPoint(kub.models[node.model].GetVertex(v) * kub.scale);
+				min = Vector3.Min(min, p);
+				max = Vector3.Max(max, p);
+			}
+		kub.bounds = new Bounds((min + max) / 2f, max - min);
+		kub.offset = kub.bounds.center;
+		onBoundsChange.Invoke(kub.bounds, kub.scale, kub.offset);
+
+		/* 1 Pre Process */
+		try{
+			onPreKubParse.Invoke( kub );
+		}catch(Exception e){
+			Debug.LogError("Error while invoking onPreKubParse");
+			Debug.LogError(e);
+		}
+		yield return null;
+
 		/* fill groups */
+		kub.groups = new KubGroup[groupCount];
 		for (int groupId = 0; groupId < groupCount; groupId++) {
 			KubGroup group = new KubGroup();
 
@@ -491,6 +535,7 @@ public class KubParser : ScriptableObject {
 			group.nodeCount  = ReadUInt32();
 			group.material   = ReadUInt32();
 			group.isBillboard= ReadBool();
+			kub.groups[groupId] = group;
 
 			if (group.isBillboard)
 				kub.billboardGroup = group;

@@ -15,6 +15,10 @@ namespace Zalrania.Unpack.Generation
         public int alphaColorMaterial = -1;
         public byte vector3Encoding;
         public byte color32Encoding;
+        public string textureName;
+        public byte colorType;
+        public uint vector3Count, color32Count, modelCount, nodeCount;
+        public KubGroup billboardGroup;
         public Vector3[] vector3Data;
         public Color32[] color32Data;
         public KubModel[] models;

@@ -1,4 +1,4 @@
-using Zalrania.Utils.Descriptors;
+using Zalrania.SharedFetcher.Descriptors;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,0 +1,7 @@
+namespace Zalrania.Player
+{
+	public static partial class Scenes
+	{
+		static void Scan() { }
+	}
+}

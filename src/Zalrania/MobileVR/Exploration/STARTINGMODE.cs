@@ -1,0 +1,9 @@
+namespace Zalrania.MobileVR.Play
+{
+	public enum STARTINGMODE
+	{
+		SPIN,
+		TOUR,
+		WALK
+	}
+}

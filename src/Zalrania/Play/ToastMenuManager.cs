@@ -1,0 +1,7 @@
+namespace Zalrania.Play
+{
+	public static class ToastMenuManager
+	{
+		public static bool allowToast = true;
+	}
+}

@@ -1,0 +1,41 @@
+// Stand-in for Unity's UnityEngine.Debug (engine not rebuilt): prefixed lines on stdout and Application.logMessageReceived.
+using System;
+
+namespace UnityEngine
+{
+	public static partial class Debug
+	{
+		static readonly object s_Lock = new object();
+		public static bool isDebugBuild { get { return true; } }
+
+		public static void Log(object message) { Write(LogType.Log, message); }
+		public static void Log(object message, Object context) { Write(LogType.Log, message); }
+		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+		public static void LogWarning(object message) { Write(LogType.Warning, message); }
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+		public static void LogError(object message) { Write(LogType.Error, message); }
+		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+		public static void LogException(Exception exception) { LogException(exception, null); }
+		public static void LogException(Exception exception, Object context)
+		{
+			Emit(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.ToString(), exception.StackTrace ?? "");
+		}
+		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+
+		static void Write(LogType type, object message)
+		{
+			string text = message == null ? "Null" : message.ToString();
+			Emit(type, text, text, type == LogType.Log || type == LogType.Warning ? "" : Environment.StackTrace);
+		}
+
+		static void Emit(LogType type, string condition, string printed, string stackTrace)
+		{
+			string prefix = type == LogType.Log ? "[Log] " : type == LogType.Warning ? "[Warning] " : type == LogType.Exception ? "[Exception] " : "[Error] ";
+			lock (s_Lock) Console.Out.WriteLine(prefix + printed);
+			Application.RaiseLog(condition, stackTrace, type);
+		}
+	}
+}

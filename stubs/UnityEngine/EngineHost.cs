@@ -1,0 +1,234 @@
+// Stand-in for the Unity player loop (engine not rebuilt): frames, life-cycle messages, destroy queue, scene loads; driven by the host.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public static partial class EngineHost
+	{
+		internal struct Invocation { public MonoBehaviour target; public string method; public double at; public float repeat; }
+
+		internal static int s_Defer;
+		static readonly List<Component> s_Deferred = new List<Component>();
+		static readonly List<(Object obj, double at)> s_DestroyQueue = new List<(Object, double)>();
+		internal static readonly List<Invocation> s_Invokes = new List<Invocation>();
+
+		public static int frameCount { get; private set; }
+
+		public static void Frame()
+		{
+			frameCount++;
+			Time.NewFrame();
+			GameObject.s_All.RemoveAll(g => g.m_Destroyed);
+			s_Coroutines.RemoveAll(c => c.m_Done);
+			for (int pass = 0; pass < 8; pass++)
+			{
+				var starting = Live().Where(c => !c.m_Started).ToList();
+				if (starting.Count == 0) break;
+				foreach (var c in starting)
+				{
+					if (!c.m_Live || c.m_Started || c.m_Destroyed) continue;
+					c.m_Started = true;
+					if (Call(c, "Start") is IEnumerator e && c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
+				}
+			}
+			foreach (var c in Live().Where(c => c.m_Started && Has(c, "Update")).ToList())
+				if (c.m_Live && !c.m_Destroyed) Call(c, "Update");
+			RunInvokes();
+			RunCoroutines(false);
+			foreach (var c in Live().Where(c => c.m_Started && Has(c, "LateUpdate")).ToList())
+				if (c.m_Live && !c.m_Destroyed) Call(c, "LateUpdate");
+			RunCoroutines(true);
+			var due = s_DestroyQueue.Where(d => d.at <= Time.timeAsDouble).ToList();
+			s_DestroyQueue.RemoveAll(d => d.at <= Time.timeAsDouble);
+			foreach (var d in due) d.obj.DestroyNow();
+			SceneManager.DoPendingLoad();
+		}
+
+		public static bool RunUntil(Func<bool> condition, double timeoutSeconds)
+		{
+			var sw = Stopwatch.StartNew();
+			while (sw.Elapsed.TotalSeconds < timeoutSeconds)
+			{
+				if (condition()) return true;
+				PacedFrame(sw);
+			}
+			return condition();
+		}
+
+		public static void RunFor(double seconds)
+		{
+			var sw = Stopwatch.StartNew();
+			while (sw.Elapsed.TotalSeconds < seconds) PacedFrame(sw);
+		}
+
+		static void PacedFrame(Stopwatch sw)
+		{
+			double start = sw.Elapsed.TotalMilliseconds;
+			Frame();
+			int rest = (int)(16 - (sw.Elapsed.TotalMilliseconds - start));
+			if (rest > 0) Thread.Sleep(rest);
+		}
+
+		public static void Reset()
+		{
+			s_Defer = 0;
+			s_Deferred.Clear();
+			s_DestroyQueue.Clear();
+			s_Invokes.Clear();
+			foreach (var c in s_Coroutines) c.m_Done = true;
+			s_Coroutines.Clear();
+			foreach (var go in GameObject.s_All.ToArray()) if (go.transform.m_Parent == null) go.DestroyNow();
+			foreach (var so in ScriptableObject.s_Live.ToArray()) so.DestroyNow();
+			GameObject.s_All.Clear();
+			s_Components.Clear();
+			SceneManager.ResetState();
+		}
+
+		public static void SendToAll(string message, object arg)
+		{
+			foreach (var c in Live().Where(c => c is MonoBehaviour).ToList())
+				if (c.m_Live && !c.m_Destroyed) Send(c, message, arg, arg != null);
+		}
+
+		// ---- components and activation ----
+		internal static readonly List<Component> s_Components = new List<Component>();
+		static IEnumerable<Component> Live()
+		{
+			s_Components.RemoveAll(c => c.m_Destroyed);
+			return s_Components.Where(c => c.m_Live);
+		}
+
+		internal static void Register(Component c)
+		{
+			s_Components.Add(c);
+		}
+
+		// brings one component's Awake/OnEnable/OnDisable state in line with its object's activity
+		internal static void Update1(Component c)
+		{
+			if (c.m_Destroyed || c.gameObject == null) return;
+			if (s_Defer > 0)
+			{
+				if (!c.m_Queued) { c.m_Queued = true; s_Deferred.Add(c); }
+				return;
+			}
+			bool active = c.gameObject.activeInHierarchy;
+			if (active && !c.m_Awoken)
+			{
+				c.m_Awoken = true;
+				Call(c, "Awake");
+				if (c.m_Destroyed) return;
+				active = c.gameObject.activeInHierarchy;
+			}
+			bool want = active && (!(c is Behaviour b) || b.m_Enabled);
+			if (want && !c.m_Live)
+			{
+				c.m_Live = true;
+				Call(c, "OnEnable");
+			}
+			else if (!want && c.m_Live)
+			{
+				c.m_Live = false;
+				Call(c, "OnDisable");
+			}
+			if (!active) StopCoroutines(c);
+		}
+
+		internal static void Refresh(GameObject go)
+		{
+			var list = new List<Component>();
+			Gather(go, list);
+			foreach (var c in list) Update1(c);
+		}
+		static void Gather(GameObject go, List<Component> list)
+		{
+			list.AddRange(go.m_Components);
+			foreach (var t in go.transform.m_Children) Gather(t.gameObject, list);
+		}
+
+		internal static void FlushDeferred()
+		{
+			while (s_Defer == 0 && s_Deferred.Count > 0)
+			{
+				var list = s_Deferred.ToList();
+				s_Deferred.Clear();
+				foreach (var c in list) { c.m_Queued = false; Update1(c); }
+			}
+		}
+
+		internal static void QueueDestroy(Object obj, float t)
+		{
+			s_DestroyQueue.Add((obj, t > 0 ? Time.timeAsDouble + t : double.NegativeInfinity));
+		}
+
+		static void RunInvokes()
+		{
+			var due = s_Invokes.Where(i => i.at <= Time.timeAsDouble).ToList();
+			s_Invokes.RemoveAll(i => i.at <= Time.timeAsDouble);
+			foreach (var i in due)
+			{
+				if (i.target == null) continue;
+				if (i.repeat >= 0) s_Invokes.Add(new Invocation { target = i.target, method = i.method, at = i.at + Math.Max(i.repeat, 0.001f), repeat = i.repeat });
+				Call(i.target, i.method);
+			}
+		}
+
+		// ---- messages ----
+
+		static readonly Dictionary<(Type, string, bool), MethodInfo> s_Methods = new Dictionary<(Type, string, bool), MethodInfo>();
+
+		// the most derived method of that name, any access; without an argument only a parameterless one, with one the one-parameter form first
+		static MethodInfo Find(Type type, string name, bool hasArg)
+		{
+			lock (s_Methods)
+			{
+				if (s_Methods.TryGetValue((type, name, hasArg), out var m)) return m;
+				for (Type t = type; m == null && t != null && t != typeof(Object); t = t.BaseType)
+					m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+						.Where(x => x.Name == name && x.GetParameters().Length <= (hasArg ? 1 : 0) && !x.IsGenericMethodDefinition)
+						.OrderBy(x => -x.GetParameters().Length).FirstOrDefault();
+				return s_Methods[(type, name, hasArg)] = m;
+			}
+		}
+
+		static bool Has(Component c, string name) { return Find(c.GetType(), name, false) != null; }
+
+		internal static object Call(Object target, string name) { return Call(target, name, null, false); }
+
+		internal static object Call(Object target, string name, object arg, bool hasArg)
+		{
+			var m = Find(target.GetType(), name, hasArg);
+			if (m == null) return null;
+			return Invoke(target, m, arg, hasArg);
+		}
+
+		// sends a message; true when the receiver has the method
+		internal static bool Send(Object target, string name, object arg, bool hasArg)
+		{
+			var m = Find(target.GetType(), name, hasArg);
+			if (m == null) return false;
+			Invoke(target, m, arg, hasArg);
+			return true;
+		}
+
+		static object Invoke(Object target, MethodInfo m, object arg, bool hasArg)
+		{
+			var ps = m.GetParameters();
+			object[] args = null;
+			if (ps.Length == 1)
+			{
+				Type pt = ps[0].ParameterType;
+				args = new[] { arg != null && pt.IsInstanceOfType(arg) ? arg : pt.IsValueType ? Activator.CreateInstance(pt) : null };
+			}
+			try { return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null); }
+			catch (Exception e) { Debug.LogException(e, target); return null; }
+		}
+	}
+}

@@ -1,0 +1,96 @@
+// Stand-in for Unity's UnityEngine.SceneManagement (engine not rebuilt): scenes are builders registered by the host, loaded at the end of the frame.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public partial struct Scene
+	{
+		readonly int m_Handle;
+		internal Scene(int handle) { m_Handle = handle; }
+		public int handle { get { return m_Handle; } }
+		public int buildIndex { get { return m_Handle; } }
+		public string name { get { return SceneManager.NameOf(m_Handle); } }
+		public bool isLoaded { get { return m_Handle == SceneManager.s_Current && m_Handle >= 0 || m_Handle == -1; } }
+		public bool IsValid() { return m_Handle >= -1; }
+		public GameObject[] GetRootGameObjects()
+		{
+			int h = m_Handle;
+			return GameObject.s_All.Where(g => !g.m_Destroyed && g.transform.m_Parent == null && g.scene.m_Handle == h).ToArray();
+		}
+		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
+		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
+		public override bool Equals(object o) { return o is Scene s && s.m_Handle == m_Handle; }
+		public override int GetHashCode() { return m_Handle; }
+	}
+
+	public static partial class SceneManager
+	{
+		static readonly List<(string name, Action build)> s_Scenes = new List<(string, Action)>();
+		internal static int s_Current = -2;
+		static int s_Pending = -2;
+
+		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+		public static int sceneCountInBuildSettings { get { return s_Scenes.Count; } }
+
+		public static void Register(string name, Action build)
+		{
+			int i = s_Scenes.FindIndex(s => s.name == name);
+			if (i >= 0) s_Scenes[i] = (name, build);
+			else s_Scenes.Add((name, build));
+		}
+
+		internal static string NameOf(int handle)
+		{
+			if (handle == -1) return "DontDestroyOnLoad";
+			return handle >= 0 && handle < s_Scenes.Count ? s_Scenes[handle].name : "";
+		}
+
+		public static Scene GetActiveScene() { return new Scene(s_Current); }
+
+		public static void LoadScene(string sceneName)
+		{
+			int i = s_Scenes.FindIndex(s => s.name == sceneName);
+			if (i < 0)
+			{
+				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+				return;
+			}
+			s_Pending = i;
+		}
+		public static void LoadScene(int sceneBuildIndex)
+		{
+			if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Scenes.Count)
+			{
+				Debug.LogError("Cannot load scene: Invalid scene index " + sceneBuildIndex);
+				return;
+			}
+			s_Pending = sceneBuildIndex;
+		}
+
+		internal static void ResetState() { s_Pending = -2; s_Current = -2; }
+
+		internal static void DoPendingLoad()
+		{
+			if (s_Pending < 0) return;
+			int index = s_Pending;
+			s_Pending = -2;
+			foreach (var go in GameObject.s_All.ToArray())
+				if (!go.m_Destroyed && go.transform.m_Parent == null && !go.m_DontDestroy) go.DestroyNow();
+			GameObject.s_All.RemoveAll(g => g.m_Destroyed);
+			s_Current = index;
+			Time.LevelLoaded();
+			EngineHost.s_Defer++;
+			try { s_Scenes[index].build(); }
+			catch (Exception e) { Debug.LogException(e); }
+			finally { EngineHost.s_Defer--; }
+			EngineHost.FlushDeferred();
+			try { sceneLoaded?.Invoke(new Scene(index), LoadSceneMode.Single); }
+			catch (Exception e) { Debug.LogException(e); }
+		}
+	}
+}
