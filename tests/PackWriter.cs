@@ -39,9 +39,7 @@ namespace Zalrania.Tests
 
 		public class Kub
 		{
-			public ushort headerSize = 11;
-			public uint firmware = 30;
-			public byte version = 3;
+			public ushort headerSize = 11; public uint firmware = 30; public byte version = 3;	// the header checks
 			public string textureName = "etc1.bin";
 			public float unitsPerMetre = 1f;
 			public List<Model> models = new List<Model>();
@@ -53,17 +51,13 @@ namespace Zalrania.Tests
 
 		public static byte[] WriteKub(Kub kub)
 		{
-			var vectors = new List<float[]>();
-			var vectorIndex = new Dictionary<string, int>();
-			var colors = new List<byte[]>();
-			var colorIndex = new Dictionary<string, int>();
+			var vectors = new List<float[]>(); var vectorIndex = new Dictionary<string, int>();
+			var colors = new List<byte[]>(); var colorIndex = new Dictionary<string, int>();
 			Func<float[], int> V = v => Index(vectors, vectorIndex, v);
 			Func<byte[], int> C = c => Index(colors, colorIndex, c);
 			foreach (Model m in kub.models)
 			{
-				Array.ForEach(m.vertices, v => V(v));
-				Array.ForEach(m.normals, v => V(v));
-				Array.ForEach(m.uvs ?? new float[0][], v => V(v));
+				foreach (float[] v in m.vertices.Concat(m.normals).Concat(m.uvs ?? new float[0][])) V(v);
 				Array.ForEach(m.colors ?? new byte[0][], c => C(c));
 			}
 			foreach (Node n in kub.nodes)
@@ -72,8 +66,7 @@ namespace Zalrania.Tests
 			}
 			byte vEnc = Encoding(vectors.Count), cEnc = Encoding(colors.Count);
 
-			var ms = new MemoryStream();
-			var w = new BinaryWriter(ms);
+			var ms = new MemoryStream(); var w = new BinaryWriter(ms);
 			w.Write(kub.headerSize); w.Write(kub.firmware); w.Write(kub.version);
 			w.Write((ushort)0); // no meta
 			w.Write((uint)kub.textureName.Length); w.Write(kub.textureName.ToCharArray());
@@ -98,11 +91,8 @@ namespace Zalrania.Tests
 				int count = m.vertices.Length;
 				bool oneColor = m.colors != null && m.colors.Length == 1, oneNormal = m.normals.Length == 1;
 				w.Write((byte)((m.colors != null ? 1 : 0) | (m.uvs != null ? 2 : 0) | (oneColor ? 8 : 0) | (oneNormal ? 16 : 0)));
-				w.Write((byte)0);
-				w.Write((ushort)count);
-				Array.ForEach(m.vertices, v => WriteIndex(w, V(v), vEnc));
-				Array.ForEach(m.normals, v => WriteIndex(w, V(v), vEnc));
-				Array.ForEach(m.uvs ?? new float[0][], v => WriteIndex(w, V(v), vEnc));
+				w.Write((byte)0); w.Write((ushort)count); // no sameModel
+				foreach (float[] v in m.vertices.Concat(m.normals).Concat(m.uvs ?? new float[0][])) WriteIndex(w, V(v), vEnc);
 				Array.ForEach(m.colors ?? new byte[0][], c => WriteIndex(w, C(c), cEnc));
 				w.Write(0u); w.Write(0u); w.Write((uint)(m.triangles.Length / 3));
 				foreach (int i in m.triangles) WriteIndex(w, i, (byte)(count <= 256 ? 1 : 2));
@@ -136,8 +126,7 @@ namespace Zalrania.Tests
 		public static byte[] WriteEdges(Kub kub, IEnumerable<float[]> points)
 		{
 			float[] c = Center(kub);
-			var ms = new MemoryStream();
-			var w = new BinaryWriter(ms);
+			var ms = new MemoryStream(); var w = new BinaryWriter(ms);
 			foreach (float[] p in points) for (int i = 0; i < 3; i++) w.Write(p[i] - c[i]);
 			return ms.ToArray();
 		}
@@ -165,8 +154,7 @@ namespace Zalrania.Tests
 		// etc1.bin of textures (pixelSize, isAlpha, ETC1 data).
 		public static byte[] WriteEtc1(params (int size, bool alpha, byte[] data)[] textures)
 		{
-			var ms = new MemoryStream();
-			var w = new BinaryWriter(ms);
+			var ms = new MemoryStream(); var w = new BinaryWriter(ms);
 			w.Write((short)1); w.Write((uint)textures.Length);
 			foreach (var t in textures)
 			{
@@ -174,6 +162,17 @@ namespace Zalrania.Tests
 			}
 			foreach (var t in textures) w.Write(t.data);
 			return ms.ToArray();
+		}
+
+		// A pack folder: kub.bin, etc1.bin (no texture unless given), metadata.json, version.json, and edges.bin when given.
+		public static void WritePack(string dir, Kub kub, byte[] etc1 = null, byte[] edges = null, string metadata = "{}", string version = "3.0.0")
+		{
+			Directory.CreateDirectory(dir);
+			File.WriteAllBytes(Path.Combine(dir, "kub.bin"), WriteKub(kub));
+			File.WriteAllBytes(Path.Combine(dir, "etc1.bin"), etc1 ?? WriteEtc1());
+			File.WriteAllText(Path.Combine(dir, "metadata.json"), metadata);
+			File.WriteAllText(Path.Combine(dir, "version.json"), "{\"version\":\"" + version + "\"}");
+			if (edges != null) File.WriteAllBytes(Path.Combine(dir, "edges.bin"), edges);
 		}
 
 		private static int Index<T>(List<T[]> list, Dictionary<string, int> index, T[] value)

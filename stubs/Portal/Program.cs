@@ -25,7 +25,7 @@ using Microsoft.Extensions.Logging;
 //   models/<id>/descriptor.json  the ModelDescriptor the portal returns; "{host}" is replaced by the scheme://host the request named
 //   models/<id>/password.txt     optional: 401 with the public descriptor until the "password" header matches
 //   models/<id>/removed          optional marker: 410
-//   files/...                    served at /files/...
+//   files/...                    any other path: /snapshots/x → files/snapshots/x ("=s<size>" suffix ignored)
 //   mounts.txt                   optional lines "<url prefix> <folder relative to the data folder>" (e.g. a pack served from src/)
 //   version.txt                  optional: latest app version; newer than the asked one → 200, else 204
 public static class PortalServer
@@ -34,6 +34,7 @@ public static class PortalServer
 	public static string DataDir { get; private set; }
 	public static string LatestAppVersion;
 	public static bool verbose = true;
+	public static int delayMs;
 	public static readonly ConcurrentDictionary<string, List<string>> syncLists = new ConcurrentDictionary<string, List<string>>();
 
 	private static readonly List<KeyValuePair<string, string>> mounts = new List<KeyValuePair<string, string>>();
@@ -54,9 +55,9 @@ public static class PortalServer
 	}
 
 	// The data folder beside this source file, else stubs/Portal/data looked for upward from the program and the working folder.
-	public static string FindDataDir([CallerFilePath] string source = "")
+	public static string FindDataDir()
 	{
-		string beside = Path.Combine(Path.GetDirectoryName(source) ?? ".", "data");
+		string beside = Path.Combine(SourceDir(), "data");
 		if (Directory.Exists(Path.Combine(beside, "models"))) return beside;
 		foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
 		{
@@ -69,6 +70,11 @@ public static class PortalServer
 		throw new DirectoryNotFoundException("Portal data folder not found");
 	}
 
+	private static string SourceDir([CallerFilePath] string source = "")
+	{
+		return Path.GetDirectoryName(source) ?? ".";
+	}
+
 	public static WebApplication Start(string dataDir, int port = 0)
 	{
 		DataDir = Path.GetFullPath(dataDir);
@@ -76,7 +82,6 @@ public static class PortalServer
 		LatestAppVersion = File.Exists(versionFile) ? File.ReadAllText(versionFile).Trim() : null;
 		syncLists.Clear();
 		mounts.Clear();
-		mounts.Add(new KeyValuePair<string, string>("/files/", Path.Combine(DataDir, "files")));
 		string mountFile = Path.Combine(DataDir, "mounts.txt");
 		if (File.Exists(mountFile))
 		{
@@ -86,6 +91,7 @@ public static class PortalServer
 				if (parts.Length == 2 && !parts[0].StartsWith("#")) mounts.Add(new KeyValuePair<string, string>(parts[0].TrimEnd('/') + "/", Path.GetFullPath(Path.Combine(DataDir, parts[1]))));
 			}
 		}
+		mounts.Add(new KeyValuePair<string, string>("/", Path.Combine(DataDir, "files")));
 
 		WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = DataDir });
 		builder.Logging.ClearProviders();
@@ -94,6 +100,7 @@ public static class PortalServer
 
 		app.Use(async (context, next) =>
 		{
+			if (delayMs > 0) await Task.Delay(delayMs);
 			await next();
 			if (verbose) Console.WriteLine("Portal >> " + context.Request.Method + " " + context.Request.Host + context.Request.Path + context.Request.QueryString + " >> " + context.Response.StatusCode);
 		});
@@ -182,6 +189,7 @@ public static class PortalServer
 	private static async Task<IResult> ServeFile(string path, HttpRequest request, HttpResponse response)
 	{
 		path = Regex.Replace(path, "=s[0-9]+$", string.Empty);
+		if (path.Contains("..")) return Results.NotFound();
 		foreach (KeyValuePair<string, string> mount in mounts)
 		{
 			if (!path.StartsWith(mount.Key, StringComparison.Ordinal)) continue;

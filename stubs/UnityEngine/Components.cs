@@ -9,6 +9,7 @@ namespace UnityEngine
 	{
 		internal static GameObject s_Pending;
 		internal bool m_Awoken, m_Live, m_Started, m_Queued;
+		internal EngineHost.Messages m_Info;
 
 		public Component() { gameObject = s_Pending; }
 
@@ -26,12 +27,10 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObject.GetComponentsInParent<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object parameter = null) { gameObject.BroadcastMessage(methodName, parameter); }
 
 		internal override void DestroyNow()
 		{
@@ -50,6 +49,7 @@ namespace UnityEngine
 			EngineHost.StopCoroutines(this);
 			if (m_Awoken) EngineHost.Call(this, "OnDestroy");
 			m_Destroyed = true;
+			EngineHost.s_Dirty = true;
 			gameObject?.m_Components.Remove(this);
 		}
 	}
@@ -91,11 +91,7 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutine(this, null, routine); }
 		public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
 
-		public void Invoke(string methodName, float time) { EngineHost.s_Invokes.Add(new EngineHost.Invocation { target = this, method = methodName, at = Time.timeAsDouble + time, repeat = -1 }); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.s_Invokes.Add(new EngineHost.Invocation { target = this, method = methodName, at = Time.timeAsDouble + time, repeat = repeatRate }); }
-		public void CancelInvoke() { EngineHost.s_Invokes.RemoveAll(i => i.target == (object)this); }
-		public void CancelInvoke(string methodName) { EngineHost.s_Invokes.RemoveAll(i => i.target == (object)this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return EngineHost.s_Invokes.Exists(i => i.target == (object)this && i.method == methodName); }
+		public void Invoke(string methodName, float time) { EngineHost.s_Invokes.Add((this, methodName, Time.timeAsDouble + time)); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

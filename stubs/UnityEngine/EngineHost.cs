@@ -12,12 +12,11 @@ namespace UnityEngine
 {
 	public static partial class EngineHost
 	{
-		internal struct Invocation { public MonoBehaviour target; public string method; public double at; public float repeat; }
 
 		internal static int s_Defer;
 		static readonly List<Component> s_Deferred = new List<Component>();
 		static readonly List<(Object obj, double at)> s_DestroyQueue = new List<(Object, double)>();
-		internal static readonly List<Invocation> s_Invokes = new List<Invocation>();
+		internal static readonly List<(MonoBehaviour target, string method, double at)> s_Invokes = new List<(MonoBehaviour, string, double)>();
 
 		public static int frameCount { get; private set; }
 
@@ -25,25 +24,28 @@ namespace UnityEngine
 		{
 			frameCount++;
 			Time.NewFrame();
-			GameObject.s_All.RemoveAll(g => g.m_Destroyed);
-			s_Coroutines.RemoveAll(c => c.m_Done);
-			for (int pass = 0; pass < 8; pass++)
+			Compact();
+			for (int i = 0; i < s_Framed.Count; i++)
 			{
-				var starting = Live().Where(c => !c.m_Started).ToList();
-				if (starting.Count == 0) break;
-				foreach (var c in starting)
-				{
-					if (!c.m_Live || c.m_Started || c.m_Destroyed) continue;
-					c.m_Started = true;
-					if (Call(c, "Start") is IEnumerator e && c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
-				}
+				var c = s_Framed[i];
+				if (!c.m_Live || c.m_Started || c.m_Destroyed) continue;
+				c.m_Started = true;
+				if (c.m_Info.Start != null && Invoke(c, c.m_Info.Start, null, false) is IEnumerator e && c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
 			}
-			foreach (var c in Live().Where(c => c.m_Started && Has(c, "Update")).ToList())
-				if (c.m_Live && !c.m_Destroyed) Call(c, "Update");
+			int n = s_Framed.Count;
+			for (int i = 0; i < n; i++)
+			{
+				var c = s_Framed[i];
+				if (c.m_Live && c.m_Started && !c.m_Destroyed && c.m_Info.Update != null) Invoke(c, c.m_Info.Update, null, false);
+			}
 			RunInvokes();
 			RunCoroutines(false);
-			foreach (var c in Live().Where(c => c.m_Started && Has(c, "LateUpdate")).ToList())
-				if (c.m_Live && !c.m_Destroyed) Call(c, "LateUpdate");
+			n = s_Framed.Count;
+			for (int i = 0; i < n; i++)
+			{
+				var c = s_Framed[i];
+				if (c.m_Live && c.m_Started && !c.m_Destroyed && c.m_Info.LateUpdate != null) Invoke(c, c.m_Info.LateUpdate, null, false);
+			}
 			RunCoroutines(true);
 			var due = s_DestroyQueue.Where(d => d.at <= Time.timeAsDouble).ToList();
 			s_DestroyQueue.RemoveAll(d => d.at <= Time.timeAsDouble);
@@ -87,27 +89,43 @@ namespace UnityEngine
 			foreach (var go in GameObject.s_All.ToArray()) if (go.transform.m_Parent == null) go.DestroyNow();
 			foreach (var so in ScriptableObject.s_Live.ToArray()) so.DestroyNow();
 			GameObject.s_All.Clear();
-			s_Components.Clear();
+			s_Framed.Clear();
 			SceneManager.ResetState();
 		}
 
 		public static void SendToAll(string message, object arg)
 		{
-			foreach (var c in Live().Where(c => c is MonoBehaviour).ToList())
+			Compact();
+			foreach (var c in GameObject.s_All.SelectMany(g => g.m_Components).Where(c => c.m_Live && c is MonoBehaviour).ToList())
 				if (c.m_Live && !c.m_Destroyed) Send(c, message, arg, arg != null);
 		}
 
 		// ---- components and activation ----
-		internal static readonly List<Component> s_Components = new List<Component>();
-		static IEnumerable<Component> Live()
-		{
-			s_Components.RemoveAll(c => c.m_Destroyed);
-			return s_Components.Where(c => c.m_Live);
-		}
+		// components having Start, Update or LateUpdate, in creation order; destroyed ones dropped at the next frame
+		static readonly List<Component> s_Framed = new List<Component>();
+		internal static bool s_Dirty;
+
+		internal sealed class Messages { public MethodInfo Start, Update, LateUpdate; }
+		static readonly Dictionary<Type, Messages> s_Info = new Dictionary<Type, Messages>();
 
 		internal static void Register(Component c)
 		{
-			s_Components.Add(c);
+			if (!s_Info.TryGetValue(c.GetType(), out var info))
+			{
+				var t = c.GetType();
+				s_Info[t] = info = new Messages { Start = Find(t, "Start", false), Update = Find(t, "Update", false), LateUpdate = Find(t, "LateUpdate", false) };
+			}
+			c.m_Info = info;
+			if (info.Start != null || info.Update != null || info.LateUpdate != null) s_Framed.Add(c);
+		}
+
+		static void Compact()
+		{
+			if (!s_Dirty) return;
+			s_Dirty = false;
+			GameObject.s_All.RemoveAll(g => g.m_Destroyed);
+			s_Framed.RemoveAll(c => c.m_Destroyed);
+			s_Coroutines.RemoveAll(c => c.m_Done);
 		}
 
 		// brings one component's Awake/OnEnable/OnDisable state in line with its object's activity
@@ -174,9 +192,7 @@ namespace UnityEngine
 			s_Invokes.RemoveAll(i => i.at <= Time.timeAsDouble);
 			foreach (var i in due)
 			{
-				if (i.target == null) continue;
-				if (i.repeat >= 0) s_Invokes.Add(new Invocation { target = i.target, method = i.method, at = i.at + Math.Max(i.repeat, 0.001f), repeat = i.repeat });
-				Call(i.target, i.method);
+				if (i.target != null) Call(i.target, i.method);
 			}
 		}
 
@@ -198,7 +214,6 @@ namespace UnityEngine
 			}
 		}
 
-		static bool Has(Component c, string name) { return Find(c.GetType(), name, false) != null; }
 
 		internal static object Call(Object target, string name) { return Call(target, name, null, false); }
 

@@ -12,16 +12,10 @@ namespace UnityEngine.SceneManagement
 	{
 		readonly int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
-		public int handle { get { return m_Handle; } }
 		public int buildIndex { get { return m_Handle; } }
 		public string name { get { return SceneManager.NameOf(m_Handle); } }
 		public bool isLoaded { get { return m_Handle == SceneManager.s_Current && m_Handle >= 0 || m_Handle == -1; } }
 		public bool IsValid() { return m_Handle >= -1; }
-		public GameObject[] GetRootGameObjects()
-		{
-			int h = m_Handle;
-			return GameObject.s_All.Where(g => !g.m_Destroyed && g.transform.m_Parent == null && g.scene.m_Handle == h).ToArray();
-		}
 		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
 		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
 		public override bool Equals(object o) { return o is Scene s && s.m_Handle == m_Handle; }
@@ -35,7 +29,6 @@ namespace UnityEngine.SceneManagement
 		static int s_Pending = -2;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static int sceneCountInBuildSettings { get { return s_Scenes.Count; } }
 
 		public static void Register(string name, Action build)
 		{
@@ -83,7 +76,6 @@ namespace UnityEngine.SceneManagement
 				if (!go.m_Destroyed && go.transform.m_Parent == null && !go.m_DontDestroy) go.DestroyNow();
 			GameObject.s_All.RemoveAll(g => g.m_Destroyed);
 			s_Current = index;
-			Time.LevelLoaded();
 			EngineHost.s_Defer++;
 			try { s_Scenes[index].build(); }
 			catch (Exception e) { Debug.LogException(e); }

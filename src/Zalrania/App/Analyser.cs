@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using Zalrania.Play;
 using Zalrania.SharedFetcher.Tools;
 using UnityEngine;
 
