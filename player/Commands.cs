@@ -100,7 +100,7 @@ namespace Zalrania.Player
 				var touches = new Touch[from.Length];
 				for (int i = 0; i < from.Length; i++)
 				{
-					Vector2 p = Vector2.Lerp(from[i], to[i], (float)f / frames), prev = Vector2.Lerp(from[i], to[i], (float)Math.Max(f - 1, 0) / frames);
+					Vector2 p = Vector2.Lerp(from[i], to[i], Step(f, frames)), prev = Vector2.Lerp(from[i], to[i], Step(Math.Max(f - 1, 0), frames));
 					touches[i] = new Touch { fingerId = i, position = p, deltaPosition = p - prev, phase = f == 0 ? TouchPhase.Began : f == frames ? TouchPhase.Ended : TouchPhase.Moved };
 				}
 				Input.SetTouches(touches);
@@ -110,6 +110,9 @@ namespace Zalrania.Player
 			Input.SetTouches();
 			EngineHost.Frame();
 		}
+
+		// A finger speeds up along its path, as a real one does: no two moves are the same.
+		static float Step(int f, int frames) => (float)(f * (f + 1)) / (frames * (frames + 1));
 
 		// The active scene, its visible screens (active children of canvases), buttons and texts.
 		public static string Show()
@@ -122,7 +125,7 @@ namespace Zalrania.Player
 				sb.Append("\n");
 			}
 			sb.Append("buttons:");
-			foreach (var b in Object.FindObjectsOfType<Button>()) sb.Append(" " + b.name);
+			foreach (var b in Object.FindObjectsOfType<Selectable>()) sb.Append(" " + b.name);
 			sb.Append("\n");
 			foreach (var t in Object.FindObjectsOfType<Text>()) if (!string.IsNullOrEmpty(t.text)) sb.Append("  " + t.name + ": " + t.text + "\n");
 			return sb.ToString();

@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context)
 		{
-			Emit(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.ToString(), exception.StackTrace ?? "");
+			Emit(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.ToString(), exception.StackTrace ?? "");
 		}
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }

@@ -12,7 +12,6 @@ namespace UnityEngine
 {
 	public static partial class EngineHost
 	{
-
 		internal static int s_Defer;
 		static readonly List<Component> s_Deferred = new List<Component>();
 		static readonly List<(Object obj, double at)> s_DestroyQueue = new List<(Object, double)>();
@@ -191,13 +190,10 @@ namespace UnityEngine
 			var due = s_Invokes.Where(i => i.at <= Time.timeAsDouble).ToList();
 			s_Invokes.RemoveAll(i => i.at <= Time.timeAsDouble);
 			foreach (var i in due)
-			{
 				if (i.target != null) Call(i.target, i.method);
-			}
 		}
 
 		// ---- messages ----
-
 		static readonly Dictionary<(Type, string, bool), MethodInfo> s_Methods = new Dictionary<(Type, string, bool), MethodInfo>();
 
 		// the most derived method of that name, any access; without an argument only a parameterless one, with one the one-parameter form first
@@ -213,7 +209,6 @@ namespace UnityEngine
 				return s_Methods[(type, name, hasArg)] = m;
 			}
 		}
-
 
 		internal static object Call(Object target, string name) { return Call(target, name, null, false); }
 

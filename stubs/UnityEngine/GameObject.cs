@@ -48,7 +48,7 @@ namespace UnityEngine
 				return !m_Destroyed;
 			}
 		}
-		public Scene scene { get { return new Scene(m_DontDestroy ? -1 : transform.root.gameObject.m_Scene); } }
+		public Scene scene { get { var r = transform.root.gameObject; return new Scene(r.m_DontDestroy ? -1 : r.m_Scene); } }
 
 		public void SetActive(bool value)
 		{

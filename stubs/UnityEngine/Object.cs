@@ -159,8 +159,21 @@ namespace UnityEngine
 				dt.m_LocalPosition = st.m_LocalPosition; dt.m_LocalRotation = st.m_LocalRotation; dt.m_LocalScale = st.m_LocalScale;
 			}
 			foreach (var f in CopyableFields(src.GetType()))
-				f.SetValue(dst, MapValue(f.GetValue(src), map, 0));
+			{
+				object v = f.GetValue(src);
+				if (v != null && IsPlainReference(v) && f.GetValue(dst) != null) continue;
+				f.SetValue(dst, MapValue(v, map, 0));
+			}
 		}
+
+		// a reference Unity would not serialize (e.g. a cache made by the constructor): the copy keeps its own when it has one
+		static bool IsPlainReference(object v)
+		{
+			Type t = v.GetType();
+			return !t.IsValueType && !(v is Object || v is string || v is Array || v is UnityEventBase || v is Delegate)
+				&& !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && !IsSerializableClass(t);
+		}
+		static bool IsSerializableClass(Type t) { return t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System"); }
 
 		static object MapValue(object v, Dictionary<object, object> map, int depth)
 		{
@@ -183,7 +196,7 @@ namespace UnityEngine
 				foreach (var e in src) dst.Add(MapValue(e, map, depth + 1));
 				return dst;
 			}
-			if (t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System"))
+			if (IsSerializableClass(t))
 			{
 				if (map.TryGetValue(v, out var done)) return done;
 				object c = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);

@@ -38,6 +38,12 @@ namespace Zalrania.Unpack.Feed
                 else
                 {
                     var bytes = request.downloadHandler.data;
+                    if (request.GetResponseHeader("content-encoding") == "gzip")
+                    {
+                        var unzipped = new MemoryStream();
+                        new System.IO.Compression.GZipStream(new MemoryStream(bytes), System.IO.Compression.CompressionMode.Decompress).CopyTo(unzipped);
+                        bytes = unzipped.ToArray();
+                    }
                     onProgress.Invoke((uint)bytes.Length);
                     onLoad.Invoke(bytes, 0);
 
