@@ -69,9 +69,13 @@ namespace Zalrania.Player
 		}
 
 		// The active GameObject of that name (the last one built when several are active).
+		// "name#2": the second of several active objects of that name, in the order show lists them (e.g. deck cards).
 		public static GameObject Find(string name)
 		{
-			GameObject go = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).LastOrDefault(g => g.name == name && g.activeInHierarchy);
+			int hash = name.LastIndexOf('#'), n = 0;
+			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
+			var all = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == name && g.activeInHierarchy).ToList();
+			GameObject go = n > 0 ? all.ElementAtOrDefault(n - 1) : all.LastOrDefault();
 			if (go == null) throw new ArgumentException("no active object named " + name);
 			return go;
 		}

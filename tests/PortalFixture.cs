@@ -2,28 +2,20 @@ using System;
 
 namespace Zalrania.Tests
 {
-	// The portal stand-in, started once in-process on a free loopback port; the app's http:// requests reach it through HTTP_PROXY.
+	// The portal stand-in started in-process once per test run on a free port; Use() sends the engine's web requests to it.
 	public static class PortalFixture
 	{
-		static readonly object gate = new object();
-		static bool started;
-		static string version;
-
-		// Starts the portal if needed, resets its app version and delay and points the proxy at it.
-		public static void Start()
+		static readonly Lazy<string> url = new Lazy<string>(() =>
 		{
-			lock (gate)
-			{
-				if (!started)
-				{
-					PortalServer.Start(PortalServer.FindDataDir());
-					version = PortalServer.LatestAppVersion;
-					started = true;
-				}
-			}
-			PortalServer.LatestAppVersion = version;
-			PortalServer.delayMs = 0;
-			Environment.SetEnvironmentVariable("HTTP_PROXY", PortalServer.Url);
+			PortalServer.verbose = false;
+			PortalServer.Start(PortalServer.FindDataDir());
+			return PortalServer.Url;
+		});
+
+		public static string Use()
+		{
+			Environment.SetEnvironmentVariable("HTTP_PROXY", url.Value);
+			return url.Value;
 		}
 	}
 }

@@ -77,6 +77,7 @@ namespace UnityEngine
 				case "getSystemService": return Obj(arg0 == "vibrator" ? "android.os.Vibrator" : "java.lang.Object");
 				case "hasVibrator": return hasVibrator;
 				case "hasAmplitudeControl": return hasAmplitudeControl;
+				case "createOneShot": case "createWaveform": return Obj("android.os.VibrationEffect");
 				case "getExternalStoragePublicDirectory":
 				case "getExternalStorageDirectory":
 					string dir = Path.Combine(Application.persistentDataPath, arg0 ?? "");

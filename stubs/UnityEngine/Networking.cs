@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Networking (UnityWebRequest, handlers) and WWW.EscapeURL: HTTP over HttpClient (proxy from env HTTP_PROXY), file:// read from disk.
+// Stand-in for Unity's UnityEngine.Networking (UnityWebRequest, handlers) and WWW.EscapeURL: HTTP over HttpClient (proxy from env HTTP_PROXY; TLS not rebuilt), file:// read from disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -215,7 +215,9 @@ namespace UnityEngine.Networking
 					return;
 				}
 				HttpClient client = Client(redirectLimit);
-				using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url);
+				// TLS is not rebuilt: through the proxy (this machine's portal stand-in) https goes as plain http.
+				string target = Proxy() != null && url.StartsWith("https://", StringComparison.OrdinalIgnoreCase) ? "http://" + url.Substring(8) : url;
+				using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), target);
 				byte[] body = uploadHandler?.data;
 				if (body != null) request.Content = new ByteArrayContent(body);
 				string contentType = requestHeaders.TryGetValue("Content-Type", out string ct) ? ct : uploadHandler?.contentType ?? (body != null ? "application/octet-stream" : null);
@@ -290,10 +292,16 @@ namespace UnityEngine.Networking
 			return e.Message;
 		}
 
+		static string Proxy()
+		{
+			string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY") ?? Environment.GetEnvironmentVariable("http_proxy");
+			return string.IsNullOrEmpty(proxy) ? null : proxy;
+		}
+
 		// one client per proxy value and redirect setting; the proxy is read from env HTTP_PROXY at each request
 		static HttpClient Client(int redirects)
 		{
-			string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY") ?? Environment.GetEnvironmentVariable("http_proxy");
+			string proxy = Proxy();
 			string key = proxy + "|" + redirects;
 			lock (clients)
 			{
