@@ -10,27 +10,29 @@ namespace Zalrania.Player
 	public static partial class Scenes
 	{
 		// A screen canvas scaled to the screen, its reference resolution following orientation and tablet/phone;
-		// per screen, the labels of its buttons/toggles share one best-fit size (Zalrania.UI's equalizer or Utils.UI's).
+		// a button without a graphic gets an invisible raycast target; the labels of a row of sibling buttons or
+		// toggles share one best-fit size (Utils.UI's equalizer, or Zalrania.UI's).
 		static void AddUiHelpers(Transform canvas, bool utilsEqualizer = true)
 		{
 			canvas.GetComponent<CanvasScaler>().uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 			Builder.On<Zalrania.Utils.UI.CanvasAdapter>(canvas.gameObject);
-			foreach (Transform screen in canvas)
+			foreach (var b in canvas.GetComponentsInChildren<Button>(true).Where(b => b.GetComponent<Graphic>() == null))
+				b.targetGraphic = b.gameObject.AddComponent<ButtonFiller>();
+			var rows = canvas.GetComponentsInChildren<Selectable>(true).Where(s => s is Button || s is Toggle)
+				.Select(s => s.GetComponentInChildren<Text>(true)).Where(t => t != null).GroupBy(t => t.transform.parent.parent);
+			foreach (var row in rows.Where(r => r.Count() > 1))
 			{
-				foreach (var b in screen.GetComponentsInChildren<Button>(true).Where(b => b.GetComponent<Graphic>() == null))
-					b.targetGraphic = b.gameObject.AddComponent<ButtonFiller>();
-				var labels = screen.GetComponentsInChildren<Selectable>(true).Select(s => s.GetComponentInChildren<Text>(true)).Where(t => t != null).ToList();
-				if (labels.Count < 2) continue;
+				var labels = row.ToList();
 				labels.ForEach(t => t.resizeTextForBestFit = true);
 				if (utilsEqualizer)
 				{
-					var e = Builder.On<Zalrania.Utils.UI.FontSizeEqualizer>(screen.gameObject);
+					var e = Builder.On<Zalrania.Utils.UI.FontSizeEqualizer>(row.Key.gameObject);
 					e.texts = labels;
 					e.ed_delayBeforeCalculation = 0.5f;
 				}
 				else
 				{
-					var e = Builder.On<Zalrania.UI.FontSizeEqualizer>(screen.gameObject);
+					var e = Builder.On<Zalrania.UI.FontSizeEqualizer>(row.Key.gameObject);
 					e.texts = labels;
 					e.ed_delayBeforeCalculation = 0.5f;
 				}
