@@ -58,6 +58,8 @@ namespace Zalrania.Player
 			// Burger menus: the full one, and the one of a model the portal no longer has
 			card.menuPanel = DeckMenu(root, "menuPanel", actions, "OnSharePressed", "OnARPressed", "OnVRPressed", "OnMirrorPressed", "OnRemovePressed");
 			card.notAvailableMenuPanel = DeckMenu(root, "notAvailableMenuPanel", actions, "OnRemovePressed");
+			AddUiHelpers(canvas);
+			AddButtonFillers(holder.transform);
 		}
 
 		static GameObject DeckPanel(Transform canvas, string name, string message)

@@ -233,6 +233,8 @@ namespace Zalrania.Player
 				foreach (var m in new[] { "Tour", "Walk", "Spin" })
 					Set(ui, "vrHelp" + m + os, Builder.Go("vrHelp" + m + os, p.transform, false));
 			}
+			AddUiHelpers(canvas, false);
+			AddPlayHelpers(ui, canvas);
 			T Set<T>(Component c, string field, T value)
 			{
 				c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(c, value);

@@ -73,6 +73,7 @@ namespace Zalrania.Player
 			ScanSet(cards, "panels", panels);
 			ScanSet(cards, "prevButton", ScanPlain("prevButton", cards.transform));
 			ScanSet(cards, "nextButton", ScanPlain("nextButton", cards.transform));
+			AddUiHelpers(canvas);
 		}
 
 		static GameObject ScanError(Transform canvas, string name, Component target, string button, string message)

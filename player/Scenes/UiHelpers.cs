@@ -9,15 +9,14 @@ namespace Zalrania.Player
 {
 	public static partial class Scenes
 	{
-		// A screen canvas scaled to the screen, its reference resolution following orientation and tablet/phone;
-		// a button without a graphic gets an invisible raycast target; the labels of a row of sibling buttons or
+		// A screen canvas: its scaler's reference resolution follows orientation and tablet/phone (the scale mode
+		// stays the builders' constant pixel size, as they lay screens out in pixels);
+		// buttons without a graphic get an invisible raycast target; the labels of a row of sibling buttons or
 		// toggles share one best-fit size (Utils.UI's equalizer, or Zalrania.UI's).
 		static void AddUiHelpers(Transform canvas, bool utilsEqualizer = true)
 		{
-			canvas.GetComponent<CanvasScaler>().uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 			Builder.On<Zalrania.Utils.UI.CanvasAdapter>(canvas.gameObject);
-			foreach (var b in canvas.GetComponentsInChildren<Button>(true).Where(b => b.GetComponent<Graphic>() == null))
-				b.targetGraphic = b.gameObject.AddComponent<ButtonFiller>();
+			AddButtonFillers(canvas);
 			var rows = canvas.GetComponentsInChildren<Selectable>(true).Where(s => s is Button || s is Toggle)
 				.Select(s => s.GetComponentInChildren<Text>(true)).Where(t => t != null).GroupBy(t => t.transform.parent.parent);
 			foreach (var row in rows.Where(r => r.Count() > 1))
@@ -37,6 +36,13 @@ namespace Zalrania.Player
 					e.ed_delayBeforeCalculation = 0.5f;
 				}
 			}
+		}
+
+		// A button without a graphic of its own: an invisible (empty-mesh) raycast target makes it tappable.
+		static void AddButtonFillers(Transform root)
+		{
+			foreach (var b in root.GetComponentsInChildren<Button>(true).Where(b => b.GetComponent<Graphic>() == null))
+				b.targetGraphic = b.gameObject.AddComponent<ButtonFiller>();
 		}
 
 		// Play: the VR walk alert (PlayManagerUI.VrWalkAlert shows it) fades out and hides; its text's material
