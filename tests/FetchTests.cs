@@ -54,12 +54,15 @@ namespace Zalrania.Tests
 			end();
 		}
 
-		// Runs a coroutine on a bare behaviour until it ends.
+		// Runs a coroutine on a bare behaviour until it ends, or stops on an exception (logged, as in Unity).
 		static void Run(IEnumerator job, double seconds = 20)
 		{
 			bool done = false;
+			Application.LogCallback died = (condition, stack, type) => done |= type == LogType.Exception;
+			Application.logMessageReceived += died;
 			new GameObject("runner").AddComponent<Runner>().StartCoroutine(Then(job, () => done = true));
-			Assert.True(EngineHost.RunUntil(() => done, seconds), "coroutine did not end");
+			try { Assert.True(EngineHost.RunUntil(() => done, seconds), "coroutine did not end"); }
+			finally { Application.logMessageReceived -= died; }
 		}
 
 		class Outcome
