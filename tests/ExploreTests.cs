@@ -78,7 +78,7 @@ namespace Zalrania.Tests
 			EngineHost.RunFor(0.6);
 		}
 
-		// The Cardboard head turns until the reticle is on the button.
+		// The Cardboard head turns until the reticle is on the button (the XR stand-in has no head tracking: the pose is set here).
 		static void Aim(InGameButton b)
 		{
 			Assert.True(EngineHost.RunUntil(() => { Look(b.transform.position - Cam.position); return b.isOver; }, 3), b.button + " not aimed at");
