@@ -99,6 +99,11 @@ namespace Zalrania.Player
 		// Fingers go from their start to their end positions over that many frames, then lift.
 		static void Touches(Vector2[] from, Vector2[] to, int frames)
 		{
+			// a drag that starts on a UI element drags it, as the event system's touch input does
+			var data = new PointerEventData(EventSystem.current) { position = from[0], pressPosition = from[0] };
+			var hits = new System.Collections.Generic.List<RaycastResult>();
+			if (frames > 2 && EventSystem.current != null) EventSystem.current.RaycastAll(data, hits);
+			GameObject dragged = hits.Select(h => ExecuteEvents.GetEventHandler<IBeginDragHandler>(h.gameObject)).FirstOrDefault(g => g != null);
 			for (int f = 0; f <= frames; f++)
 			{
 				var touches = new Touch[from.Length];
@@ -110,6 +115,14 @@ namespace Zalrania.Player
 				Input.SetTouches(touches);
 				Input.SetMouse(touches[0].position, f < frames);
 				EngineHost.RunFor(1.0 / 60);
+				if (dragged != null)
+				{
+					data.delta = touches[0].position - data.position;
+					data.position = touches[0].position;
+					if (f == 0) { ExecuteEvents.Execute(dragged, data, ExecuteEvents.pointerDownHandler); ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler); }
+					else if (f < frames) ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
+					else { ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler); ExecuteEvents.Execute(dragged, data, ExecuteEvents.pointerUpHandler); }
+				}
 			}
 			Input.SetTouches();
 			EngineHost.Frame();

@@ -51,6 +51,7 @@ namespace Zalrania.Player
 			// play screen (own canvas: `show` lists its panels)
 			var play = (conductor.playScreen = Panel("playScreen", canvas)).transform;
 			play.gameObject.AddComponent<Canvas>();
+			play.gameObject.AddComponent<GraphicRaycaster>();
 			var onboarding = (conductor.onboardingScreen = Panel("onboardingScreen", canvas)).transform;
 			foreach (var f in new[] { "spinOnboarding", "tourOnboarding", "walkDropOnboarding", "walkOnboarding" })
 				Set(ui, f, Builder.Add<OnboardingSequence>(f, onboarding, false));
@@ -113,7 +114,7 @@ namespace Zalrania.Player
 			Builder.Trigger(cg, EventTriggerType.BeginDrag, character, "OnBeginDrag");
 			Builder.Trigger(cg, EventTriggerType.BeginDrag, ui, "OnWalkDrag");
 			Builder.Trigger(cg, EventTriggerType.Drag, ui, "OnWalkDrag");
-			Builder.Trigger(cg, EventTriggerType.EndDrag, character, "OnEndDrag");
+			Builder.Trigger(cg, EventTriggerType.EndDrag, ui, "OnWalkDrop");
 
 			// help panels, turn-your-phone panel
 			foreach (var f in new[] { "helpPanelFree", "helpPanelTour", "helpPanelWalk", "vrFlipPanel" })
