@@ -14,7 +14,7 @@ namespace Zalrania.Player
 	public static class Commands
 	{
 		public const string Help = "commands: camera <image|none> | click <name> | press <name> | release <name> | type <name> <text> | slider <name> <value>"
-			+ " | tap <x> <y> | drag <x1> <y1> <x2> <y2> | pinch <x> <y> <from> <to> | tilt <x> <y> <z> | shake | back | pad <button> | stick <axis> <value>"
+			+ " | tap <x> <y> | drag <x1> <y1> <x2> <y2> | pinch <x> <y> <from> <to> | tilt <x> <y> <z> | turn landscape|portrait | shake | back | pad <button> | stick <axis> <value>"
 			+ " | deeplink <url> | send <object> <method> [arg] | network on|off | background | foreground | wait <seconds> | show | quit";
 
 		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -46,7 +46,8 @@ namespace Zalrania.Player
 							Touches(new[] { new Vector2(x - d0, y), new Vector2(x + d0, y) }, new[] { new Vector2(x - d1, y), new Vector2(x + d1, y) }, 20);
 							break;
 						}
-					case "tilt": Input.gyro.attitude = Quaternion.Euler(F(a[1]), F(a[2]), F(a[3])); EngineHost.RunFor(0.1); break;
+					case "tilt": Tilt(Quaternion.Euler(F(a[1]), F(a[2]), F(a[3]))); EngineHost.RunFor(0.1); break;
+					case "turn": Screen.orientation = a[1] == "landscape" ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait; EngineHost.RunFor(0.1); break;
 					case "shake":
 						for (int i = 0; i < 12; i++) { Input.acceleration = new Vector3(i % 2 == 0 ? 3 : -3, 0, 0); EngineHost.Frame(); }
 						Input.acceleration = Vector3.zero; break;
@@ -67,6 +68,9 @@ namespace Zalrania.Player
 			}
 			return true;
 		}
+
+		// The phone held so that its camera looks that way (x down, y right, z roll; 0 0 0 = level, ahead).
+		public static void Tilt(Quaternion view) => Input.gyro.attitude = Quaternion.Inverse(Quaternion.Euler(90, 0, 0)) * view * Quaternion.Inverse(Quaternion.Euler(0, 0, 180));
 
 		// The active GameObject of that name (the last one built when several are active).
 		// "name#2": the second of several active objects of that name, in the order show lists them (e.g. deck cards).

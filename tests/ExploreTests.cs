@@ -30,7 +30,8 @@ namespace Zalrania.Tests
 		static bool Shown(string name) { try { return Commands.Find(name) != null; } catch (ArgumentException) { return false; } }
 		static bool Near(Vector3 a, Vector3 b, float d = 0.05f) => Vector3.Distance(a, b) < d;
 		static bool LooksAt(Vector3 p) => Vector3.Angle(Cam.forward, p - Cam.position) < 0.5f;
-		static void Look(Vector3 dir) => Cam.rotation = Quaternion.LookRotation(dir);
+		// the user turns the phone (or the head, in Cardboard) so that the camera looks that way
+		static void Look(Vector3 dir) => Commands.Tilt(Quaternion.Inverse(Cam.parent.rotation) * Quaternion.LookRotation(dir));
 
 		static void Run(string command, Func<bool> until, double seconds = 2)
 		{
@@ -73,7 +74,7 @@ namespace Zalrania.Tests
 
 		static void Vr()
 		{
-			Screen.SetResolution(1920, 1080, true);
+			Commands.Execute("turn landscape");
 			Run("click OnVRButton", () => !VRManager.isMagicWindowEnabled && StereoscopyManager.stereoscopyEnabled);
 			EngineHost.RunFor(0.6);
 		}
@@ -192,13 +193,11 @@ namespace Zalrania.Tests
 		{
 			Play();
 			Vector3 ahead = Cam.forward;
-			var level = Quaternion.Inverse(Quaternion.Euler(90, 0, 0)) * Quaternion.Inverse(Quaternion.Euler(0, 0, 180));
-			Vector3 turn = (Quaternion.Euler(0, 0, 30) * level).eulerAngles;
-			Commands.Execute(FormattableString.Invariant($"tilt {turn.x} {turn.y} {turn.z}"));
+			Commands.Execute("tilt 0 30 0");
 			Assert.Equal(30, Vector3.Angle(ahead, Cam.forward), 0);
 			Commands.Execute("click OnVRButton");
 			Assert.True(Shown("vrFlipPanel") && !StereoscopyManager.stereoscopyEnabled, "portrait asks to turn the phone");
-			Screen.SetResolution(1920, 1080, true);
+			Commands.Execute("turn landscape");
 			Assert.True(EngineHost.RunUntil(() => !VRManager.isMagicWindowEnabled && StereoscopyManager.stereoscopyEnabled && !Shown("vrFlipPanel"), 2), "turned: Cardboard");
 			Run("back", () => VRManager.isMagicWindowEnabled && XRSettings.loadedDeviceName == "None" && Shown("playModeUI"));
 			Run("back", () => SceneManager.GetActiveScene().name == "Scan", 3);

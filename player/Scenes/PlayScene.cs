@@ -17,8 +17,8 @@ namespace Zalrania.Player
 	{
 		static void Play()
 		{
-			// a level phone (VRManager turns the camera by the gyro; the identity attitude looks at the floor)
-			Input.gyro.attitude = Quaternion.Inverse(Quaternion.Euler(90, 0, 0)) * Quaternion.Inverse(Quaternion.Euler(0, 0, 180));
+			// the phone held level (VRManager, and the headset in Cardboard, turn the camera by the gyro)
+			Commands.Tilt(Quaternion.identity);
 			var conductor = Builder.Add<PlayConductor>("PlayConductor");
 			conductor.defaultModelSnapshot = Builder.Asset("SampleModel/snapshot.png");
 			Builder.Add<PlayManager>("PlayManager");

@@ -206,6 +206,15 @@ namespace UnityEngine.XR
 
 		public static void LoadDeviceByName(string deviceName) => LoadDeviceByName(new[] { deviceName });
 
+		// the headset's tracking: while a device is active, the main camera takes the phone's orientation as head pose
+		internal static void TrackHead()
+		{
+			Camera cam = Camera.main;
+			if (!isDeviceActive || cam == null) return;
+			Quaternion head = Quaternion.Euler(90f, 0f, 0f) * Input.gyro.attitude * Quaternion.Euler(0f, 0f, 180f);
+			if (cam.transform.localRotation != head) cam.transform.localRotation = head;
+		}
+
 		// immediate (Unity loads at the end of the frame); the first supported name wins, "None" unloads
 		public static void LoadDeviceByName(string[] prioritizedDeviceNameList)
 		{

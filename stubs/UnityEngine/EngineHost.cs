@@ -31,6 +31,7 @@ namespace UnityEngine
 				c.m_Started = true;
 				if (c.m_Info.Start != null && Invoke(c, c.m_Info.Start, null, false) is IEnumerator e && c is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
 			}
+			XR.XRSettings.TrackHead();
 			int n = s_Framed.Count;
 			for (int i = 0; i < n; i++)
 			{

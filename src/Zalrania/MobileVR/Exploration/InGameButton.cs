@@ -48,6 +48,7 @@ namespace Zalrania.MobileVR.Exploration
 			if (isOver)
 				return;
 			isOver = true;
+			Debug.Log("InGameButton >> OnMouseIsOver >> " + button);
 			transform.localScale = normalScale * overScale;
 			if (outline != null)
 				outline.SetActive(true);
