@@ -248,7 +248,7 @@ namespace Zalrania.Tests
 			Assert.True(EngineHost.RunUntil(() => answer != null, 5));
 			Assert.Equal(upToDate, answer);
 			if (upToDate) Assert.Null(NativeDialog.last);
-			else Assert.Equal((true, Interop.zalraniaCardboard.appStoreUrl), (NativeDialog.last.shown, NativeDialog.last.url));
+			else Assert.Equal((true, "https://play.google.com/store/apps/details?id=com.zalrania.kubitycardboard"), (NativeDialog.last.shown, NativeDialog.last.url));
 		}
 
 		[Fact]

@@ -313,7 +313,7 @@ namespace Zalrania.Tests
 			Assert.True(EngineHost.RunUntil(() => NativeDialog.last != null, 3));
 			Assert.True(NativeDialog.last.shown);
 			Assert.Equal("Update required", NativeDialog.last.title);
-			Assert.Equal(Interop.zalraniaCardboard.appStoreUrl, NativeDialog.last.url);
+			Assert.Equal("https://play.google.com/store/apps/details?id=com.zalrania.kubitycardboard", NativeDialog.last.url);
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace Zalrania.App {
 			#if(UNITY_ANDROID)
 				NativeDialog dialog = new NativeDialog("Update required", "To continue using Zalrania, you must update to the latest version",
 					"Update", "Not now");
-				dialog.SetUrlString(Interop.zalraniaCardboard.appStoreUrl);
+				dialog.SetUrlString(Interop.zalraniaCardboard.playStoreUrl);
 				dialog.init();
             #endif
         }
