@@ -293,6 +293,7 @@ namespace Zalrania.Tests
 			Run("deeplink zalrania://www.zalrania.com/p/sample", () => Scene == "Play");
 			Assert.Equal("https://www.zalrania.com/p/sample", PlayUrl);
 			Assert.Equal("sample", Deeplinker.modelId);
+			Assert.True(EngineHost.RunUntil(() => Shown("playScreen"), 10), "the linked model is fetched and played");
 			Load("Scan");
 			Assert.True(Deeplinker.TestDeepLinking());
 			Assert.True(EngineHost.RunUntil(() => Scene == "Play", 3));
