@@ -153,11 +153,10 @@ namespace Zalrania.Tests
 		[Fact]
 		public void DraggingTheCharacterOnScreenDropsTheWalker()
 		{
-			// the finger also spins the view while it drags (DeviceTouch), so only the landing is checked
 			Play();
 			Run("click OnWalkButton", () => Shown("DraggableCharacter"));
-			Vector3 from = Commands.Find("DraggableCharacter").transform.position;
-			Run($"drag {from.x} {from.y} 540 700", () => Ex.GetMode() == WALK && Math.Abs(Cam.position.y - SettingsValues.controllerHeight) < 0.01f);
+			Vector3 from = Commands.Find("DraggableCharacter").transform.position, stand = Stand(new Vector2(540, 700));
+			Run($"drag {from.x} {from.y} 540 700", () => Ex.GetMode() == WALK && Near(Cam.position, stand));
 		}
 
 		[Fact]

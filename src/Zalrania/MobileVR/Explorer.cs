@@ -1,5 +1,7 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Zalrania.App;
 using Zalrania.Fetch;
@@ -124,7 +126,10 @@ namespace Zalrania.MobileVR
 				{
 					dx = dy = 0f;
 				}
-				if (!TouchInputManager.inputActive || !VRManager.isMagicWindowEnabled)
+				// a finger that starts on a draggable UI element (the walk character) moves it, not the view
+				if (Input.touchCount == 0) uiDrag = false;
+				else if (Input.GetTouch(0).phase == TouchPhase.Began) uiDrag = OverDraggableUI(Input.GetTouch(0).position);
+				if (!TouchInputManager.inputActive || !VRManager.isMagicWindowEnabled || uiDrag)
 				{
 					dx = dy = pinch = 0f;
 					doubleTap = false;
@@ -154,6 +159,16 @@ namespace Zalrania.MobileVR
 				walkPitch = Mathf.Clamp(walkPitch + dy * rotateSpeed, -80f, 80f);
 				ApplyWalk();
 			}
+		}
+
+		bool uiDrag;
+
+		static bool OverDraggableUI(Vector2 position)
+		{
+			if (EventSystem.current == null) return false;
+			var hits = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = position }, hits);
+			return hits.Exists(h => ExecuteEvents.GetEventHandler<IBeginDragHandler>(h.gameObject) != null);
 		}
 
 		IEnumerator ZoomCoroutine(float to, int token)
