@@ -1,4 +1,4 @@
-// Stand-in for Unity's device classes (engine not rebuilt): SystemInfo, Handheld, TouchScreenKeyboard, WebCamTexture (frames from an image file) and XR.XRSettings.
+// Stand-in for Unity's device classes (engine not rebuilt): SystemInfo, Handheld, TouchScreenKeyboard, WebCamTexture (frames from an image file) and XR.XRSettings (Cardboard head pose from the gyro).
 using System;
 using System.IO;
 using System.Security.Cryptography;
