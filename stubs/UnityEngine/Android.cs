@@ -16,7 +16,8 @@ namespace UnityEngine
 	public partial class AndroidJavaObject : IDisposable
 	{
 		// host API
-		public static HashSet<string> installedPackages = new HashSet<string>();
+		// host API: the apps installed on the phone; none unless env UNITY_INSTALLED_APPS names them (comma list)
+		public static HashSet<string> installedPackages = new HashSet<string>((Environment.GetEnvironmentVariable("UNITY_INSTALLED_APPS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries));
 		public static int sdkInt = 28;
 		public static bool hasVibrator = true;
 		public static bool hasAmplitudeControl = false;
