@@ -209,8 +209,9 @@ namespace UnityEngine.XR
 		// the headset's tracking: while a device is active, the main camera takes the phone's orientation as head pose
 		internal static void TrackHead()
 		{
+			if (!isDeviceActive) return;
 			Camera cam = Camera.main;
-			if (!isDeviceActive || cam == null) return;
+			if (cam == null) return;
 			Quaternion head = Quaternion.Euler(90f, 0f, 0f) * Input.gyro.attitude * Quaternion.Euler(0f, 0f, 180f);
 			if (cam.transform.localRotation != head) cam.transform.localRotation = head;
 		}
