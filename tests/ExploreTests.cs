@@ -27,7 +27,6 @@ namespace Zalrania.Tests
 		static Transform Cam => Camera.main.transform;
 		static InGameButton Btn(string kind) => Commands.Find("Vr" + kind).GetComponent<InGameButton>();
 		static T F<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-		static bool Shown(string name) { try { return Commands.Find(name) != null; } catch (ArgumentException) { return false; } }
 		static bool Near(Vector3 a, Vector3 b, float d = 0.05f) => Vector3.Distance(a, b) < d;
 		static bool LooksAt(Vector3 p) => Vector3.Angle(Cam.forward, p - Cam.position) < 0.5f;
 		// the user turns the phone (or the head, in Cardboard) so that the camera looks that way

@@ -45,7 +45,6 @@ namespace Zalrania.Tests
 		static string PackDir(string id) => StorageManager.GetPackPath(StorageManager.GetPackKey(id));
 		static string Served(string path) => Path.Combine(PortalServer.DataDir, path);
 		static string DefaultModel(string file) => Served(Path.Combine("../../../src/StreamingAssets/DefaultModel", file));
-		static bool Shown(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => t.name == name && t.gameObject.activeInHierarchy);
 		static void Offline(bool off) => Environment.SetEnvironmentVariable("UNITY_OFFLINE", off ? "1" : null);
 
 		static IEnumerator Then(IEnumerator job, Action end)

@@ -35,7 +35,6 @@ namespace Zalrania.Tests
 		}
 
 		static string Scene => SceneManager.GetActiveScene().name;
-		static bool Shown(string name) => Object.FindObjectsOfType<Transform>().Any(t => t.name == name);
 		static T Get<T>(string name) where T : Component => Commands.Find(name).GetComponent<T>();
 		static void Click(string name) => Commands.Click(Commands.Find(name));
 		static bool Wait(Func<bool> condition, double seconds = 10) => EngineHost.RunUntil(condition, seconds);

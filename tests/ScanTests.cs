@@ -44,7 +44,6 @@ namespace Zalrania.Tests
 		}
 
 		static string Scene => SceneManager.GetActiveScene().name;
-		static bool Shown(string name) => Object.FindObjectsOfType<Transform>().Any(t => t.name == name && t.gameObject.activeInHierarchy);
 		static ScanManagerUI UI => Object.FindObjectOfType<ScanManagerUI>();
 		static string PlayUrl => (string)typeof(PlayConductor).GetField("modelUrl", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		static QRCodeReader Reader => Object.FindObjectOfType<QRCodeReader>();

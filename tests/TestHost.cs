@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -24,6 +25,9 @@ namespace Zalrania.Tests
 			capture = (condition, stack, type) => { lock (logs) logs.Add(condition); };
 			Application.logMessageReceived += capture;
 		}
+
+		// an object of that name is active (on screen)
+		protected static bool Shown(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().Any(t => t.name == name && t.gameObject.activeInHierarchy);
 
 		protected bool Logged(string part) { lock (logs) return logs.Exists(l => l.Contains(part)); }
 
