@@ -82,6 +82,13 @@ namespace Zalrania.Player
 			return trigger;
 		}
 
+		// An inspector field, private ones too, set by name as the scene file would; returns the value.
+		public static T Set<T>(object target, string field, T value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+			return value;
+		}
+
 		public static TextAsset Asset(string path) => new TextAsset(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", path)));
 
 		static IEnumerable<FieldInfo> InspectorFields(Type t)

@@ -45,8 +45,8 @@ namespace Zalrania.Player
 			card.modelButton = Builder.Add<Button>("modelButton", root);
 			((RectTransform)card.modelButton.transform).sizeDelta = root.sizeDelta;
 			card.modelButton.gameObject.AddComponent<Image>();
-			DeckSet(card, "modelSnapshot", Builder.Add<Image>("modelSnapshot", root));
-			DeckSet(card, "modelTitle", Builder.Add<Text>("modelTitle", root));
+			Builder.Set(card, "modelSnapshot", Builder.Add<Image>("modelSnapshot", root));
+			Builder.Set(card, "modelTitle", Builder.Add<Text>("modelTitle", root));
 			card.lockIcon = Builder.Add<Image>("lockIcon", root, false).gameObject;
 			Builder.Add<Text>("status", card.lockIcon.transform).text = "Locked";
 			card.modelNotAvailablePanel = Builder.Go("modelNotAvailablePanel", root, false);
@@ -78,11 +78,6 @@ namespace Zalrania.Player
 			rt.anchoredPosition = new Vector2(240, 150 - rt.sizeDelta.y / 2);
 			Builder.Buttons(actions, rt, methods);
 			return menu;
-		}
-
-		static void DeckSet(ModelCard card, string field, object value)
-		{
-			typeof(ModelCard).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(card, value);
 		}
 	}
 }

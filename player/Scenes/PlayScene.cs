@@ -1,6 +1,5 @@
 // The Play scene: PlayConductor's screens, PlayManager and its UI, the model root, the exploration rig and inputs.
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -54,37 +53,37 @@ namespace Zalrania.Player
 			play.gameObject.AddComponent<GraphicRaycaster>();
 			var onboarding = (conductor.onboardingScreen = Panel("onboardingScreen", canvas)).transform;
 			foreach (var f in new[] { "spinOnboarding", "tourOnboarding", "walkDropOnboarding", "walkOnboarding" })
-				Set(ui, f, Builder.Add<OnboardingSequence>(f, onboarding, false));
+				Builder.Set(ui, f, Builder.Add<OnboardingSequence>(f, onboarding, false));
 
 			// error screens, each with its return button
 			foreach (var e in new[] { ("wrongQRCodeErrorScreen", "Wrong QR code"), ("modelNotFoundErrorScreen", "Model not found or removed"),
 				("noNetworkErrorScreen", "No network"), ("notEnoughStorageErrorScreen", "Not enough storage"), ("somethingWrongErrorScreen", "Something went wrong") })
 			{
-				var s = Set(conductor, e.Item1, Panel(e.Item1, canvas)).transform;
+				var s = Builder.Set(conductor, e.Item1, Panel(e.Item1, canvas)).transform;
 				Label("message", s, e.Item2);
 				Builder.Button("OnErrorReturnBtn", conductor, s, "Back");
 			}
 
-			Set(ui, "modelName", Builder.Add<Text>("modelName", play));
-			Set(ui, "backButton", Builder.Button("OnBackButton", ui, play, "Back").gameObject);
-			var help = Set(ui, "helpButton", Builder.Button("OnHelpButton", ui, play, "?").gameObject);
+			Builder.Set(ui, "modelName", Builder.Add<Text>("modelName", play));
+			Builder.Set(ui, "backButton", Builder.Button("OnBackButton", ui, play, "Back").gameObject);
+			var help = Builder.Set(ui, "helpButton", Builder.Button("OnHelpButton", ui, play, "?").gameObject);
 			var slider = ui.timeOfDayValueSlider = Builder.Add<Slider>("timeOfDaySlider", play);
 			slider.maxValue = 24;
 			slider.value = 14;
 			slider.onValueChanged.AddPersistentListener(ui, "OnTimeChanged");
-			Set(ui, "timeOfDaySlider", slider.gameObject);
-			Set(ui, "watermarkLabel", Label("watermarkLabel", play, "Zalrania").gameObject);
+			Builder.Set(ui, "timeOfDaySlider", slider.gameObject);
+			Builder.Set(ui, "watermarkLabel", Label("watermarkLabel", play, "Zalrania").gameObject);
 
 			// free mode: walk, tour, VR, photo and the burger menu (share, reset, clay)
-			var free = Set(ui, "playModeUI", Panel("playModeUI", play)).transform;
+			var free = Builder.Set(ui, "playModeUI", Panel("playModeUI", play)).transform;
 			var walkBtn = Builder.Button("OnWalkButton", ui, free, "Walk");
-			Set(ui, "walkIcon", walkBtn.GetComponent<Image>());
-			Set(ui, "walkIconText", walkBtn.GetComponentInChildren<Text>());
+			Builder.Set(ui, "walkIcon", walkBtn.GetComponent<Image>());
+			Builder.Set(ui, "walkIconText", walkBtn.GetComponentInChildren<Text>());
 			Builder.Button("OnTourButton", ui, free, "Tour");
 			Builder.Button("OnVRButton", ui, free, "VR");
 			Builder.Button("OnPhotoBtn", ui, free, "Photo");
-			var menu = Set(ui, "dropMenu", Panel("dropMenu", play));
-			var menuRect = Set(ui, "dropMenuRect", (RectTransform)menu.transform);
+			var menu = Builder.Set(ui, "dropMenu", Panel("dropMenu", play));
+			var menuRect = Builder.Set(ui, "dropMenuRect", (RectTransform)menu.transform);
 			menuRect.sizeDelta = new Vector2(360, 400);
 			menuRect.anchoredPosition = new Vector2(340, 700);
 			var burger = Builder.Add<Button>("BurgerMenu", free);
@@ -93,14 +92,14 @@ namespace Zalrania.Player
 			Builder.Button("OnShareButton", ui, menu.transform, "Share");
 			Builder.Button("OnResetButton", ui, menu.transform, "Reset");
 			var clayBtn = Builder.Button("OnClayButton", ui, menu.transform, "Clay");
-			Set(ui, "clayIcon", clayBtn.GetComponent<Image>());
-			Set(ui, "clayIconText", clayBtn.GetComponentInChildren<Text>());
-			Set(ui, "normalTextColor", Color.white);
-			Set(ui, "highlightTextColor", new Color(0.2f, 0.6f, 1f, 1f));
+			Builder.Set(ui, "clayIcon", clayBtn.GetComponent<Image>());
+			Builder.Set(ui, "clayIconText", clayBtn.GetComponentInChildren<Text>());
+			Builder.Set(ui, "normalTextColor", Color.white);
+			Builder.Set(ui, "highlightTextColor", new Color(0.2f, 0.6f, 1f, 1f));
 
 			// tour, walk (the character is pressed or dragged out of the walk panel onto the model)
-			Label("title", Set(ui, "tourModeUI", Panel("tourModeUI", play)).transform, "Tour");
-			var walk = Set(ui, "walkModeUI", Panel("walkModeUI", play)).transform;
+			Label("title", Builder.Set(ui, "tourModeUI", Panel("tourModeUI", play)).transform, "Tour");
+			var walk = Builder.Set(ui, "walkModeUI", Panel("walkModeUI", play)).transform;
 			var character = ui.draggableCharacterUI = Builder.Add<DraggableCharacterUI>("DraggableCharacter", walk);
 			character.GetComponent<CanvasGroup>().alpha = 0;
 			character.gameObject.AddComponent<Image>();
@@ -118,30 +117,30 @@ namespace Zalrania.Player
 
 			// help panels, turn-your-phone panel
 			foreach (var f in new[] { "helpPanelFree", "helpPanelTour", "helpPanelWalk", "vrFlipPanel" })
-				Builder.Button("OnHelpBackButton", ui, Set(ui, f, Panel(f, play)).transform, "Back");
+				Builder.Button("OnHelpBackButton", ui, Builder.Set(ui, f, Panel(f, play)).transform, "Back");
 
 			// share panel: the model's QR code and the share sheet
-			var share = Set(ui, "sharePanel", Panel("sharePanel", play)).transform;
+			var share = Builder.Set(ui, "sharePanel", Panel("sharePanel", play)).transform;
 			var qr = Builder.Add<QRCodeGenerator>("qrCode", share);
 			qr.qrRawImage = qr.gameObject.AddComponent<RawImage>();
 			Builder.Button("OnNativeShareBtn", ui, share, "Share link");
 			Builder.Button("OnShareBackBtn", ui, share, "Back");
 
 			// photo: logo, flash, photo panel, saved label, storage denied
-			var photo = Set(ui, "photoPanel", Panel("photoPanel", play)).transform;
-			var visual = Set(ui, "photoVisualContainer", Panel("photoVisualContainer", photo));
-			Set(ui, "photoVisual", Builder.Add<SnapshotVisualManager>("photoVisual", visual.transform));
+			var photo = Builder.Set(ui, "photoPanel", Panel("photoPanel", play)).transform;
+			var visual = Builder.Set(ui, "photoVisualContainer", Panel("photoVisualContainer", photo));
+			Builder.Set(ui, "photoVisual", Builder.Add<SnapshotVisualManager>("photoVisual", visual.transform));
 			Builder.Button("OnPhotoPanelSaveBtn", ui, photo, "Save");
 			Builder.Button("OnPhotoShareBtn", ui, photo, "Share");
 			Builder.Button("OnPhotoDeleteBtn", ui, photo, "Delete");
-			Set(ui, "zalraniaLogo", Panel("zalraniaLogo", play));
-			var flash = Set(ui, "flashOverlay", Full(Builder.Add<Image>("flashOverlay", play, false)));
-			Label("label", Set(ui, "saveLabelContainer", Panel("saveLabelContainer", play)).transform, "Photo saved");
-			var denied = Set(ui, "photoDeniedPanel", Panel("photoDeniedPanel", play));
-			Set(ui, "photoStorageError", denied);
+			Builder.Set(ui, "zalraniaLogo", Panel("zalraniaLogo", play));
+			var flash = Builder.Set(ui, "flashOverlay", Full(Builder.Add<Image>("flashOverlay", play, false)));
+			Label("label", Builder.Set(ui, "saveLabelContainer", Panel("saveLabelContainer", play)).transform, "Photo saved");
+			var denied = Builder.Set(ui, "photoDeniedPanel", Panel("photoDeniedPanel", play));
+			Builder.Set(ui, "photoStorageError", denied);
 			Label("message", denied.transform, "No access to photos");
 			Builder.Button("OnOpenSettingBtn", conductor, denied.transform, "Settings");
-			Set(Builder.Add<PhotoManagerUI>("PhotoManagerUI"), "flashOverlay", flash);
+			Builder.Set(Builder.Add<PhotoManagerUI>("PhotoManagerUI"), "flashOverlay", flash);
 
 			// screen effects: the frozen frame behind, the fade in front
 			var fx = Builder.Canvas("Effects");
@@ -167,10 +166,10 @@ namespace Zalrania.Player
 			cube.skyMaterial = new Material(Shader.Find("Zalrania/Sky"));
 			explorer.fadeImage = cube.fadeImage = fade;
 			var freezer = Builder.On<FrameFreezer>(cam.gameObject);
-			Set(freezer, "cameraObject", cam);
-			Set(freezer, "rawImage", frozen);
-			Set(freezer, "renderTextureOnlyScripts", new MonoBehaviour[] { ssao });
-			Set(freezer, "trackedTransforms", new[] { cam.transform, vr.cameraPivot, explorer.transform });
+			Builder.Set(freezer, "cameraObject", cam);
+			Builder.Set(freezer, "rawImage", frozen);
+			Builder.Set(freezer, "renderTextureOnlyScripts", new MonoBehaviour[] { ssao });
+			Builder.Set(freezer, "trackedTransforms", new[] { cam.transform, vr.cameraPivot, explorer.transform });
 			var sun = Builder.Add<SunManager>("SunManager");
 			sun.sun = Builder.Add<Light>("Sun");
 			sun.sun.type = LightType.Directional;
@@ -181,8 +180,8 @@ namespace Zalrania.Player
 			Builder.Add<InputManager>("InputManager").explorer = explorer;
 			Builder.Add<EscapeButtonManager>("EscapeButtonManager");
 			var shake = Builder.Add<ShakeInputManager>("ShakeInputManager");
-			Set(shake, "graphicRaycaster", canvas.GetComponent<GraphicRaycaster>());
-			Set(shake, "eventSystem", UnityEngine.Object.FindObjectOfType<EventSystem>());
+			Builder.Set(shake, "graphicRaycaster", canvas.GetComponent<GraphicRaycaster>());
+			Builder.Set(shake, "eventSystem", UnityEngine.Object.FindObjectOfType<EventSystem>());
 
 			// VR: the reticle in front of the camera (gaze); the buttons below the view, brought up by DeployMenu
 			var reticle = Builder.Add<Canvas>("Reticle", cam.transform);
@@ -216,9 +215,9 @@ namespace Zalrania.Player
 				var b = buttons[i] = Builder.On<InGameButton>(bg.gameObject);
 				b.button = (InGameButton.BUTTONS)Enum.Parse(typeof(InGameButton.BUTTONS), kinds[i]);
 				b.background = bg;
-				Set(deploy, fields[i] + "BackgroundImage", bg);
-				Set(deploy, fields[i] + "IconImage", Builder.Add<Image>("Icon", bg.transform));
-				Set(deploy, fields[i] + "Text", Label("Text", bg.transform, kinds[i]));
+				Builder.Set(deploy, fields[i] + "BackgroundImage", bg);
+				Builder.Set(deploy, fields[i] + "IconImage", Builder.Add<Image>("Icon", bg.transform));
+				Builder.Set(deploy, fields[i] + "Text", Label("Text", bg.transform, kinds[i]));
 			}
 			ui.clayVrButton = buttons[0];
 			ui.freeButton = ui.currentActivatedButton = buttons[2];
@@ -227,20 +226,15 @@ namespace Zalrania.Player
 			ui.helpVrButton = buttons[5];
 			var panels = Builder.Add<FollowCameraRotation>("VrPanels", raycast.transform).transform;
 			foreach (var f in new[] { "walkAlert", "vrOnboarding", "tourCanvas", "vrHelp", "vrHelpTour" })
-				Set(ui, f, Builder.Go(f, panels, false));
+				Builder.Set(ui, f, Builder.Go(f, panels, false));
 			foreach (var os in new[] { "IOS", "AND" })
 			{
-				var p = Set(ui, "helpPivot" + os, Builder.Go("helpPivot" + os, raycast.transform));
+				var p = Builder.Set(ui, "helpPivot" + os, Builder.Go("helpPivot" + os, raycast.transform));
 				foreach (var m in new[] { "Tour", "Walk", "Spin" })
-					Set(ui, "vrHelp" + m + os, Builder.Go("vrHelp" + m + os, p.transform, false));
+					Builder.Set(ui, "vrHelp" + m + os, Builder.Go("vrHelp" + m + os, p.transform, false));
 			}
 			AddUiHelpers(canvas, false);
 			AddPlayHelpers(ui, canvas);
-			T Set<T>(Component c, string field, T value)
-			{
-				c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(c, value);
-				return value;
-			}
 			// a full-screen UI panel, inactive unless said
 			GameObject Panel(string name, Transform parent, bool active = false)
 			{

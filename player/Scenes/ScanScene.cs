@@ -1,5 +1,4 @@
 // Scan scene: ScanConductor and its managers, the scan, settings, onboarding and error screens with their buttons.
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -70,9 +69,9 @@ namespace Zalrania.Player
 				Builder.Add<Text>("Text", panels[i].transform).text = titles[i];
 			}
 			Builder.Button("OnEndOnboarding", onboarding, panels[panels.Length - 1].transform, "Start");
-			ScanSet(cards, "panels", panels);
-			ScanSet(cards, "prevButton", ScanPlain("prevButton", cards.transform));
-			ScanSet(cards, "nextButton", ScanPlain("nextButton", cards.transform));
+			Builder.Set(cards, "panels", panels);
+			Builder.Set(cards, "prevButton", ScanPlain("prevButton", cards.transform));
+			Builder.Set(cards, "nextButton", ScanPlain("nextButton", cards.transform));
 			AddUiHelpers(canvas);
 		}
 
@@ -110,11 +109,6 @@ namespace Zalrania.Player
 			var button = Builder.Add<Button>(name, parent);
 			button.gameObject.AddComponent<Image>();
 			return button;
-		}
-
-		static void ScanSet(object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 		}
 	}
 }
