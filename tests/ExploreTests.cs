@@ -87,6 +87,7 @@ namespace Zalrania.Tests
 		public override void Dispose()
 		{
 			base.Dispose();
+			Environment.SetEnvironmentVariable("UNITY_GAMEPAD", null);
 			VRManager.isMagicWindowEnabled = TouchInputManager.inputActive = TouchInputManager.TeleportEnabled = true;
 			UnpackerManager.isUsingClay = CameraRaycastManager.isOnVrButton = StereoscopyManager.isActive = false;
 			XRSettings.LoadDeviceByName("None");
@@ -155,6 +156,8 @@ namespace Zalrania.Tests
 			Play();
 			Run("click OnWalkButton", () => Shown("DraggableCharacter"));
 			Vector3 from = Commands.Find("DraggableCharacter").transform.position, stand = Stand(new Vector2(540, 700));
+			Run($"drag {from.x} {from.y} 540 1500", () => Logged("Explorer >> Drop >> No floor under"));
+			Run("click OnWalkButton", () => Shown("DraggableCharacter"));
 			Run($"drag {from.x} {from.y} 540 700", () => Ex.GetMode() == WALK && Near(Cam.position, stand));
 		}
 
@@ -190,6 +193,7 @@ namespace Zalrania.Tests
 		public void CardboardAsksLandscapeAndBackLeaves()
 		{
 			Play();
+			Commands.Execute("drag 540 1200 540 700");
 			Vector3 ahead = Cam.forward;
 			Commands.Execute("tilt 0 30 0");
 			Assert.Equal(30, Vector3.Angle(ahead, Cam.forward), 0);
@@ -197,6 +201,10 @@ namespace Zalrania.Tests
 			Assert.True(Shown("vrFlipPanel") && !StereoscopyManager.stereoscopyEnabled, "portrait asks to turn the phone");
 			Commands.Execute("turn landscape");
 			Assert.True(EngineHost.RunUntil(() => !VRManager.isMagicWindowEnabled && StereoscopyManager.stereoscopyEnabled && !Shown("vrFlipPanel"), 2), "turned: Cardboard");
+			EngineHost.RunFor(0.6);
+			Commands.Execute("tilt 0 0 0");
+			Assert.True(Vector3.Angle(Cam.forward, Vector3.ProjectOnPlane(Cam.forward, Vector3.up)) < 0.5f && Vector3.Angle(Cam.up, Vector3.up) < 0.5f, "a level head sees level");
+			Assert.False(Shown("panelBackground"));
 			Run("back", () => VRManager.isMagicWindowEnabled && XRSettings.loadedDeviceName == "None" && Shown("playModeUI"));
 			Run("back", () => SceneManager.GetActiveScene().name == "Scan", 3);
 		}
@@ -242,7 +250,12 @@ namespace Zalrania.Tests
 		[Fact]
 		public void GamepadStartHelpsAndStickWalks()
 		{
+			Environment.SetEnvironmentVariable("UNITY_GAMEPAD", "Gamepad");
 			Play();
+			Vr();
+			Assert.True(Shown("vrHelpSpinAND") && !Shown("vrOnboarding"), "Cardboard with a gamepad shows its help");
+			Run("back", () => VRManager.isMagicWindowEnabled && Shown("playModeUI"));
+			Commands.Execute("turn portrait");
 			Run("pad Android_Menu", () => Shown("helpPanelFree"));
 			Drop(new Vector2(540, 700));
 			Assert.Equal(WALK, Ex.GetMode());

@@ -1,5 +1,6 @@
 // The Play scene: PlayConductor's screens, PlayManager and its UI, the model root, the exploration rig and inputs.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -113,7 +114,9 @@ namespace Zalrania.Player
 			Builder.Trigger(cg, EventTriggerType.BeginDrag, character, "OnBeginDrag");
 			Builder.Trigger(cg, EventTriggerType.BeginDrag, ui, "OnWalkDrag");
 			Builder.Trigger(cg, EventTriggerType.Drag, ui, "OnWalkDrag");
-			Builder.Trigger(cg, EventTriggerType.EndDrag, ui, "OnWalkDrop");
+			// a drag that ends puts the character back in the walk panel, to be dragged again
+			var home = character.transform.localPosition;
+			Builder.Trigger(cg, EventTriggerType.EndDrag, ui, "OnWalkDrop").triggers.Last().callback.AddListener(_ => character.transform.localPosition = home);
 
 			// help panels, turn-your-phone panel
 			foreach (var f in new[] { "helpPanelFree", "helpPanelTour", "helpPanelWalk", "vrFlipPanel" })

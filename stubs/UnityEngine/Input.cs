@@ -44,7 +44,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; private set; }
 		public static Vector3 acceleration { get; set; } = new Vector3(0f, -1f, 0f);
 		public static Gyroscope gyro { get; } = new Gyroscope();
-		public static string[] joystickNames { get; set; } = new string[0];
 		public static bool touchSupported { get; set; } = true;
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
@@ -105,7 +104,8 @@ namespace UnityEngine
 		public static bool anyKey { get { Sync(); return curKeys.Any(k => !k.StartsWith("b:")); } }
 		public static bool anyKeyDown { get { Sync(); return curKeys.Any(k => !k.StartsWith("b:") && !prevKeys.Contains(k)); } }
 
-		public static string[] GetJoystickNames() => (string[])joystickNames.Clone();
+		// the gamepads connected to the phone: none unless env UNITY_GAMEPAD names them (comma list)
+		public static string[] GetJoystickNames() => (Environment.GetEnvironmentVariable("UNITY_GAMEPAD") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
 
 		// mouse keycodes share the mouse button state, as in Unity
 		static string KeyId(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6 ? "m:" + (key - KeyCode.Mouse0) : "k:" + key;

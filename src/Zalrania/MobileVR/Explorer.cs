@@ -45,7 +45,6 @@ namespace Zalrania.MobileVR
 		float focusYaw;
 		Vector3 viewTarget;
 		Vector3 walkFloor;
-		bool hasWalker;
 		float walkYaw;
 		float walkPitch;
 		Vector3 tourPos;
@@ -299,7 +298,6 @@ namespace Zalrania.MobileVR
 			}
 			Debug.Log("Explorer >> Drop >> " + point);
 			walkFloor = point;
-			hasWalker = true;
 			walkYaw = CameraYaw() - focusYaw - HeadYaw();
 			walkPitch = 0f;
 			ToWalk();
@@ -312,7 +310,6 @@ namespace Zalrania.MobileVR
 			{
 				Debug.Log("Explorer >> SetVrCapsulePosition >> " + floor);
 				walkFloor = floor;
-				hasWalker = true;
 				walkYaw = CameraYaw() - focusYaw - HeadYaw();
 				walkPitch = 0f;
 			}
@@ -335,10 +332,6 @@ namespace Zalrania.MobileVR
 		{
 			Debug.Log("Explorer >> ToWalk");
 			tourToken++;
-			if (!hasWalker)
-			{
-				SetVrCapsulePosition();
-			}
 			mode = MODE.WALK;
 			ApplyWalk();
 		}
@@ -454,19 +447,25 @@ namespace Zalrania.MobileVR
 		{
 			Quaternion orbit = Quaternion.Euler(pitch, yaw, 0f);
 			rig.position = target + orbit * new Vector3(0f, 0f, -distance);
-			rig.rotation = orbit * Quaternion.Euler(0f, focusYaw, 0f);
+			rig.rotation = Level(orbit * Quaternion.Euler(0f, focusYaw, 0f));
 		}
 
 		void ApplyWalk()
 		{
 			rig.position = walkFloor + Vector3.up * SettingsValues.controllerHeight;
-			rig.rotation = Quaternion.Euler(walkPitch, walkYaw, 0f) * Quaternion.Euler(0f, focusYaw, 0f);
+			rig.rotation = Level(Quaternion.Euler(walkPitch, walkYaw, 0f) * Quaternion.Euler(0f, focusYaw, 0f));
 		}
 
 		void ApplyTour()
 		{
 			rig.position = tourPos;
-			rig.rotation = tourRot * Quaternion.Euler(0f, focusYaw, 0f);
+			rig.rotation = Level(tourRot * Quaternion.Euler(0f, focusYaw, 0f));
+		}
+
+		// In Cardboard the rig keeps only its yaw (as VRManager's pivot): the head alone gives pitch and roll.
+		static Quaternion Level(Quaternion rotation)
+		{
+			return VRManager.isMagicWindowEnabled ? rotation : Quaternion.Euler(0f, rotation.eulerAngles.y, 0f);
 		}
 
 		float CameraYaw()
