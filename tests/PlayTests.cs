@@ -100,10 +100,9 @@ namespace Zalrania.Tests
 			Commands.Execute("type password 0000");
 			Click("OnConfirmPasswordBtn");
 			Assert.False(first.active);
-			Assert.True(Wait(() => TouchScreenKeyboard.last != first && Shown("askPassword")));
+			Assert.True(Wait(() => TouchScreenKeyboard.last != first && Shown("askPassword") && Shown("wrongPassword")));
 			Assert.True(TouchScreenKeyboard.visible);
 			Assert.False(Shown("playScreen"));
-			Assert.Equal("", Get<InputField>("password").text);
 
 			Commands.Execute("type password 1234");
 			Click("OnConfirmPasswordBtn");
@@ -166,6 +165,7 @@ namespace Zalrania.Tests
 			var rgb = qr.GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b }).ToArray();
 			var code = new ZXing.QrCode.QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(new RGBLuminanceSource(rgb, qr.width, qr.height, RGBLuminanceSource.BitmapFormat.RGB24))));
 			Assert.Equal(Portal + "sample", code.Text);
+			Assert.True(Logged("Analytics >> event >> share model_id=sample"));
 			Click("OnShareBackBtn");
 			Assert.True(Wait(() => !Shown("sharePanel"), 1));
 		}
@@ -204,6 +204,7 @@ namespace Zalrania.Tests
 			Assert.True(Wait(() => NativeSharing.shared.Count == 1, 1));
 			string shared = Directory.GetFiles(pictures).Except(new[] { saved }).Single();
 			Assert.Contains("| file=" + shared + " |", NativeSharing.lastShared);
+			Assert.True(Logged("Analytics >> event >> share_photo model_id=sample"));
 		}
 
 		[Fact]

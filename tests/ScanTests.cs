@@ -140,6 +140,9 @@ namespace Zalrania.Tests
 			Run("camera " + Qr(pegged), () => Application.openedURLs.Count == 3);
 			Assert.StartsWith("https://mirror-link.example/?link=" + WWW.EscapeURL(pegged) + "&", Application.openedURLs[2]);
 			Assert.True(Scene == "Scan" && Reader.shouldScan && Handheld.vibrateCount == vibrations + 3);
+			Run("camera " + Qr("https://www.modelviewer.example/vr/sample"), () => Scene == "Play" && Shown("playModeUI"), 15);
+			Assert.Equal("https://www.modelviewer.example/p/sample", PlayUrl);
+			Run("back", () => Scene == "Scan" && Shown("scanScreen"));
 
 			Commands.Execute("network off");
 			Run("camera " + Qr("http://www.zalrania.com/p/sample"), () => Shown("noNetworkScreen"));

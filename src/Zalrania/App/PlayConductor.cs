@@ -49,6 +49,7 @@ namespace Zalrania.App
 
         ScreenState currentState;
         bool haveApplicationPaused = false;
+        bool passwordSubmitted = false;
 
         static string previousSceneName;
         string defaultModelPath;
@@ -466,7 +467,14 @@ namespace Zalrania.App
                     break;
 
                 case FetchManager.ErrorSource.PASSWORD:
-                    HandlePasswordRequired();
+                    if (passwordSubmitted)
+                    {
+                        HandleWrongPassword();
+                    }
+                    else
+                    {
+                        HandlePasswordRequired();
+                    }
                     break;
 
                 default:
@@ -522,6 +530,7 @@ namespace Zalrania.App
 
         void HandleSubmitPassword(string password)
         {
+            passwordSubmitted = true;
             ToLoadingScreen();
 
             string mid = PortalUrlDecoder.ExpressionMID(modelUrl);

@@ -477,12 +477,14 @@ public class PlayManager : MonoBehaviour
         Debug.Log("PlayManager >> SharePhoto");
         photoShared = true;
         shareNative.Share("Hello,\nI took a pic of this model in Augmented Reality. Check it out !", lastPhotoPath, "", modelName + " in VR");
+        onSharePhoto.Invoke();
     }
 
     void ShareModel()
     {
         Debug.Log("PlayManager >> ShareModel");
         shareNative.Share(modelUrl, "", "", "");
+        onShare.Invoke();
     }
 
     void ChangeTime(float value)

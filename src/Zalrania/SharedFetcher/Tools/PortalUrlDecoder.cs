@@ -20,7 +20,7 @@ namespace Zalrania.SharedFetcher.Tools
 
 		public static string ExpressionDomain(string url) {
 			
-			string pattern = @"^(?:http\.)?(.*?)\.(?:(wf)|(com)|(io))";
+			string pattern = @"^(?:http\.)?(.*?)\.(?:(wf)|(com)|(io)|(example))";
 			Regex rgx = new Regex(pattern);
 			Match matchRes = rgx.Match(url); 
 			return matchRes.Value;
