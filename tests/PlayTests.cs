@@ -232,6 +232,12 @@ namespace Zalrania.Tests
 		{
 			EnterPlay();
 			Assert.False(Shown("watermarkLabel"));
+			foreach (var page in new[] { "Drag to turn", "Pinch", "Double tap", "Tour", "Walk" })
+			{
+				Assert.StartsWith(page, Commands.Find("spinOnboarding").GetComponentInChildren<Text>().text);
+				Click("Next");
+			}
+			Assert.Null(Commands.Find("spinOnboarding").GetComponentInChildren<Text>());
 			Click("BurgerMenu");
 			Commands.Execute("tap 880 1660");
 			Assert.True(Shown("dropMenu"));

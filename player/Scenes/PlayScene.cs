@@ -53,8 +53,21 @@ namespace Zalrania.Player
 			play.gameObject.AddComponent<Canvas>();
 			play.gameObject.AddComponent<GraphicRaycaster>();
 			var onboarding = (conductor.onboardingScreen = Panel("onboardingScreen", canvas)).transform;
-			foreach (var f in new[] { "spinOnboarding", "tourOnboarding", "walkDropOnboarding", "walkOnboarding" })
-				Builder.Set(ui, f, Builder.Add<OnboardingSequence>(f, onboarding, false));
+			// each onboarding a sequence of pages: a line and a button to the next
+			foreach (var (f, lines) in new[] {
+				("spinOnboarding", new[] { "Drag to turn around the model", "Pinch to zoom", "Double tap to zoom in and out", "Tour visits the model's scenes", "Walk: drop the character onto the model" }),
+				("tourOnboarding", new[] { "The tour goes from scene to scene", "Back returns to free spin" }),
+				("walkDropOnboarding", new[] { "Drag the character onto the floor" }),
+				("walkOnboarding", new[] { "Drag to look around", "Tap the floor to go there" }) })
+			{
+				var sequence = Builder.Set(ui, f, Builder.Add<OnboardingSequence>(f, onboarding, false));
+				foreach (var line in lines)
+				{
+					var page = Builder.Go("page", sequence.transform).transform;
+					Label("text", page, line);
+					Builder.Button("Next", sequence, page, "Next");
+				}
+			}
 
 			// error screens, each with its return button
 			foreach (var e in new[] { ("wrongQRCodeErrorScreen", "Wrong QR code"), ("modelNotFoundErrorScreen", "Model not found or removed"),
