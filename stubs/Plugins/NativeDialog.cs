@@ -1,4 +1,4 @@
-// Stand-in for the native Android dialog plug-in (no OS dialog here): logs the dialog, keeps it for the host, Ok opens its URL.
+// Stand-in for the native Android dialog plug-in (no OS dialog here): logs the dialog, keeps it for the host.
 using UnityEngine;
 
 public class NativeDialog
@@ -30,23 +30,5 @@ public class NativeDialog
 		shown = true;
 		last = this;
 		Debug.Log("NativeDialog >> Show >> " + title + " | " + message + " | [" + okLabel + "] [" + cancelLabel + "] | " + url);
-	}
-
-	// host side: the user presses a button
-	public void Ok()
-	{
-		Close(okLabel);
-		if (!string.IsNullOrEmpty(url)) Application.OpenURL(url);
-	}
-
-	public void Cancel()
-	{
-		Close(cancelLabel);
-	}
-
-	private void Close(string button)
-	{
-		Debug.Log("NativeDialog >> " + button + " >> " + title);
-		shown = false;
 	}
 }

@@ -16,7 +16,6 @@ namespace Unity.IO.Compression
 			inner = new System.IO.Compression.GZipStream(stream, mode == CompressionMode.Compress ? System.IO.Compression.CompressionMode.Compress : System.IO.Compression.CompressionMode.Decompress, leaveOpen);
 		}
 
-		public Stream BaseStream => inner.BaseStream;
 		public override bool CanRead => inner.CanRead;
 		public override bool CanWrite => inner.CanWrite;
 		public override bool CanSeek => false;
