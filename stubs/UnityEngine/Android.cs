@@ -15,7 +15,6 @@ namespace UnityEngine
 
 	public partial class AndroidJavaObject : IDisposable
 	{
-		// host API
 		// host API: the apps installed on the phone; none unless env UNITY_INSTALLED_APPS names them (comma list)
 		public static HashSet<string> installedPackages = new HashSet<string>((Environment.GetEnvironmentVariable("UNITY_INSTALLED_APPS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries));
 		public static int sdkInt = 28;
@@ -36,14 +35,8 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) => Answer(methodName, args, typeof(void));
 		public T Call<T>(string methodName, params object[] args) => (T)Answer(methodName, args, typeof(T));
-		public void CallStatic(string methodName, params object[] args) => Answer(methodName, args, typeof(void));
 		public T CallStatic<T>(string methodName, params object[] args) => (T)Answer(methodName, args, typeof(T));
-		public T Get<T>(string fieldName) => (T)Answer(fieldName, null, typeof(T));
 		public T GetStatic<T>(string fieldName) => (T)Answer(fieldName, null, typeof(T));
-		public void Set<T>(string fieldName, T val) => Log(fieldName, new object[] { val });
-		public void SetStatic<T>(string fieldName, T val) => Log(fieldName, new object[] { val });
-		public IntPtr GetRawObject() => IntPtr.Zero;
-		public IntPtr GetRawClass() => IntPtr.Zero;
 		public void Dispose() { }
 		public override string ToString() => path ?? className;
 
@@ -89,9 +82,7 @@ namespace UnityEngine
 				case "toString":
 					return path ?? className;
 				case "getPackageInfo":
-				case "getLaunchIntentForPackage":
-					if (arg0 != null && installedPackages.Contains(arg0)) return Obj(member == "getPackageInfo" ? "android.content.pm.PackageInfo" : "android.content.Intent");
-					if (member == "getLaunchIntentForPackage") return null;
+					if (arg0 != null && installedPackages.Contains(arg0)) return Obj("android.content.pm.PackageInfo");
 					throw new AndroidJavaException("android.content.pm.PackageManager$NameNotFoundException: " + arg0);
 			}
 			if (type == typeof(void)) return null;
@@ -135,11 +126,6 @@ namespace UnityEngine.Android
 			bool ok = !Denied(permission);
 			Debug.Log("Permission >> RequestUserPermission >> " + permission + " >> " + (ok ? "granted" : "denied"));
 			if (ok) granted.Add(permission);
-		}
-
-		public static void RequestUserPermissions(string[] permissions)
-		{
-			foreach (string p in permissions) RequestUserPermission(p);
 		}
 	}
 }
