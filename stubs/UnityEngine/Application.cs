@@ -15,7 +15,6 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceived;
 
 		public static readonly List<string> openedURLs = new List<string>();
-		public static bool quitRequested;
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
@@ -53,20 +52,11 @@ namespace UnityEngine
 		}
 		public static string identifier { get { return "com.zalrania.kubitycardboard"; } }
 		public static string version { get { return "1.0.0"; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static int targetFrameRate { get; set; } = -1;
 
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application >> OpenURL >> " + url);
 			openedURLs.Add(url);
-		}
-
-		public static void Quit()
-		{
-			Debug.Log("Application >> Quit");
-			quitRequested = true;
 		}
 	}
 }
