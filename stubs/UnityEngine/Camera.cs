@@ -20,18 +20,9 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera[] allCameras
-		{
-			get
-			{
-				s_All.RemoveAll(c => ReferenceEquals(c, null) || c.m_Destroyed);
-				return s_All.FindAll(c => c.enabled && c.gameObject.activeInHierarchy).ToArray();
-			}
-		}
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float stereoSeparation { get; set; } = 0.022f;
@@ -39,7 +30,6 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
-		public float depth { get; set; }
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 		public int pixelWidth => (int)pixelRect.width;
 		public int pixelHeight => (int)pixelRect.height;
@@ -57,43 +47,9 @@ namespace UnityEngine
 			get { return m_Aspect > 0 ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
 			set { m_Aspect = value; }
 		}
-		public void ResetAspect() { m_Aspect = -1f; }
 
 		public bool Render() { return true; }
 		public bool RenderToCubemap(RenderTexture cubemap) { return true; }
-		public bool RenderToCubemap(RenderTexture cubemap, int faceMask) { return true; }
-		public bool RenderToCubemap(Cubemap cubemap) { return true; }
-
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get
-			{
-				Matrix4x4 m = Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-				for (int c = 0; c < 4; c++) m[2, c] = -m[2, c];
-				return m;
-			}
-		}
-		public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				var m = new Matrix4x4();
-				float n = nearClipPlane, f = farClipPlane;
-				if (orthographic)
-				{
-					m[0, 0] = 1f / (orthographicSize * aspect); m[1, 1] = 1f / orthographicSize;
-					m[2, 2] = -2f / (f - n); m[2, 3] = -(f + n) / (f - n); m[3, 3] = 1f;
-				}
-				else
-				{
-					float t = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-					m[0, 0] = t / aspect; m[1, 1] = t;
-					m[2, 2] = -(f + n) / (f - n); m[2, 3] = -2f * f * n / (f - n); m[3, 2] = -1f;
-				}
-				return m;
-			}
-		}
 
 		// camera space with +z along the view
 		Vector3 ToLocal(Vector3 world) { return Quaternion.Inverse(transform.rotation) * (world - transform.position); }
@@ -126,12 +82,6 @@ namespace UnityEngine
 			Rect r = pixelRect;
 			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
 		}
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-		}
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 o = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -147,30 +97,12 @@ namespace UnityEngine
 	public partial class Light : Behaviour
 	{
 		public LightType type { get; set; } = LightType.Point;
-		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
-		public float bounceIntensity { get; set; } = 1f;
 		public LightShadows shadows { get; set; }
-		public float shadowStrength { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public float spotAngle { get; set; } = 30f;
-		public int cullingMask { get; set; } = -1;
 	}
-
-	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 
 	public static partial class RenderSettings
 	{
 		public static Material skybox { get; set; }
-		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static float ambientIntensity { get; set; } = 1f;
-		public static Color ambientSkyColor { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.gray;
-		public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-		public static float fogDensity { get; set; } = 0.01f;
-		public static float fogStartDistance { get; set; }
-		public static float fogEndDistance { get; set; } = 300f;
-		public static Light sun { get; set; }
 	}
 }
