@@ -16,13 +16,10 @@ namespace UnityEngine
 		public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 		public Camera worldCamera { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public float referencePixelsPerUnit { get; set; } = 100f;
 		public float planeDistance { get; set; } = 100f;
 		public bool overrideSorting { get; set; }
 		public int sortingOrder { get; set; }
-		public bool pixelPerfect { get; set; }
 		public bool isRootCanvas => parentCanvas == null;
-		public Canvas rootCanvas { get { Canvas c = this; while (c.parentCanvas != null) c = c.parentCanvas; return c; } }
 		Canvas parentCanvas
 		{
 			get
@@ -35,7 +32,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static void ForceUpdateCanvases() { }
 
 		// as Unity drives a root screen-space canvas: sized to the screen (over scaleFactor); overlay world units are screen pixels
 		void OnEnable() { Drive(); }
@@ -85,7 +81,6 @@ namespace UnityEngine
 	public partial class TextGenerator
 	{
 		internal readonly UI.Text m_Owner;
-		public TextGenerator() { }
 		internal TextGenerator(UI.Text owner) { m_Owner = owner; }
 
 		public int fontSizeUsedForBestFit
@@ -101,7 +96,6 @@ namespace UnityEngine
 				return min;
 			}
 		}
-		public int lineCount => m_Owner == null ? 0 : LineCount(m_Owner.text, m_Owner.rectTransform.rect.width, fontSizeUsedForBestFit);
 
 		internal static int LineCount(string text, float width, int size)
 		{
