@@ -1,4 +1,4 @@
-// Stand-in for Unity's Component, Behaviour, MonoBehaviour and ScriptableObject (engine not rebuilt): life-cycle state, coroutines, Invoke.
+// Stand-in for Unity's Component, Behaviour, MonoBehaviour and ScriptableObject (engine not rebuilt): life-cycle state, coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,21 +16,13 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject?.transform; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-		public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-		public Component[] GetComponents(Type type) { return gameObject.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-
-		public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
 
 		internal override void DestroyNow()
 		{
@@ -82,18 +74,6 @@ namespace UnityEngine
 			}
 			return EngineHost.StartCoroutine(this, routine);
 		}
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			var r = EngineHost.Call(this, methodName, value, value != null) as IEnumerator;
-			return r == null ? null : StartCoroutine(r);
-		}
-		public void StopCoroutine(Coroutine routine) { EngineHost.StopCoroutine(this, routine, null); }
-		public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutine(this, null, routine); }
-		public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
-
-		public void Invoke(string methodName, float time) { EngineHost.s_Invokes.Add((this, methodName, Time.timeAsDouble + time)); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public partial class ScriptableObject : Object

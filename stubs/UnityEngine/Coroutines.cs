@@ -11,7 +11,6 @@ namespace UnityEngine
 	public sealed partial class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour m_Owner;
-		internal IEnumerator m_Root;
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal object m_Wait;
 		internal int m_Frame;
@@ -54,40 +53,14 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed partial class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return !m_Predicate(); } }
-	}
-
-	public sealed partial class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
 	public partial class AsyncOperation : YieldInstruction
 	{
 		internal bool m_IsDone;
-		Action<AsyncOperation> m_Completed;
 		public virtual bool isDone { get { return m_IsDone; } }
-		public virtual float progress { get { return isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
-		// marks the operation done (if not overridden) and raises completed once
+		// marks the operation done (if not overridden)
 		internal void InvokeCompleted()
 		{
 			m_IsDone = true;
-			var c = m_Completed;
-			m_Completed = null;
-			c?.Invoke(this);
 		}
 	}
 
@@ -97,17 +70,11 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			var co = new Coroutine { m_Owner = owner, m_Root = routine };
+			var co = new Coroutine { m_Owner = owner };
 			co.m_Stack.Push(routine);
 			s_Coroutines.Add(co);
 			Advance(co);
 			return co;
-		}
-
-		internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine)
-		{
-			foreach (var c in s_Coroutines)
-				if (c.m_Owner == (object)owner && (c == co || (routine != null && c.m_Root == routine))) c.m_Done = true;
 		}
 
 		internal static void StopCoroutines(Component owner)

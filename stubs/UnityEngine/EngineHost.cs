@@ -15,7 +15,6 @@ namespace UnityEngine
 		internal static int s_Defer;
 		static readonly List<Component> s_Deferred = new List<Component>();
 		static readonly List<(Object obj, double at)> s_DestroyQueue = new List<(Object, double)>();
-		internal static readonly List<(MonoBehaviour target, string method, double at)> s_Invokes = new List<(MonoBehaviour, string, double)>();
 
 		public static int frameCount { get; private set; }
 
@@ -38,7 +37,6 @@ namespace UnityEngine
 				var c = s_Framed[i];
 				if (c.m_Live && c.m_Started && !c.m_Destroyed && c.m_Info.Update != null) Invoke(c, c.m_Info.Update, null, false);
 			}
-			RunInvokes();
 			RunCoroutines(false);
 			n = s_Framed.Count;
 			for (int i = 0; i < n; i++)
@@ -83,7 +81,6 @@ namespace UnityEngine
 			s_Defer = 0;
 			s_Deferred.Clear();
 			s_DestroyQueue.Clear();
-			s_Invokes.Clear();
 			foreach (var c in s_Coroutines) c.m_Done = true;
 			s_Coroutines.Clear();
 			foreach (var go in GameObject.s_All.ToArray()) if (go.transform.m_Parent == null) go.DestroyNow();
@@ -184,14 +181,6 @@ namespace UnityEngine
 		internal static void QueueDestroy(Object obj, float t)
 		{
 			s_DestroyQueue.Add((obj, t > 0 ? Time.timeAsDouble + t : double.NegativeInfinity));
-		}
-
-		static void RunInvokes()
-		{
-			var due = s_Invokes.Where(i => i.at <= Time.timeAsDouble).ToList();
-			s_Invokes.RemoveAll(i => i.at <= Time.timeAsDouble);
-			foreach (var i in due)
-				if (i.target != null) Call(i.target, i.method);
 		}
 
 		// ---- messages ----

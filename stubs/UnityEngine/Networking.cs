@@ -74,21 +74,9 @@ namespace UnityEngine.Networking
 
 	public partial class UnityWebRequestAsyncOperation : AsyncOperation
 	{
-		bool raised;
 		public UnityWebRequest webRequest { get; internal set; }
 
-		// completed is raised by the first look that finds the request done (the coroutine runner looks each frame)
-		public override bool isDone
-		{
-			get
-			{
-				bool d = webRequest.isDone;
-				if (d && !raised) { raised = true; InvokeCompleted(); }
-				return d;
-			}
-		}
-
-		public override float progress => webRequest.isDone ? 1f : webRequest.downloadProgress;
+		public override bool isDone => webRequest.isDone;
 	}
 
 	public partial class UnityWebRequest : IDisposable
