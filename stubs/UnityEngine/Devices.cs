@@ -10,13 +10,7 @@ namespace UnityEngine
 	public static partial class SystemInfo
 	{
 		public static string deviceModel { get; set; } = "Zalrania Phone";
-		public static string deviceName { get; set; } = "Zalrania Phone";
 		public static string operatingSystem { get; set; } = "Android OS 9 / API-28";
-		public static string graphicsDeviceName { get; set; } = "Zalrania GPU";
-		public static int systemMemorySize { get; set; } = 4096;
-		public static bool supportsGyroscope { get; set; } = true;
-		public static bool supportsAccelerometer { get; set; } = true;
-		public static bool supportsVibration { get; set; } = true;
 
 		// stable for a given persistentDataPath (one "device" per data folder)
 		public static string deviceUniqueIdentifier
@@ -44,29 +38,15 @@ namespace UnityEngine
 
 	public partial class TouchScreenKeyboard
 	{
-		public enum Status { Visible, Done, Canceled, LostFocus }
-
 		public static bool hideInput { get; set; }
-		public static bool isSupported => true;
 		public static TouchScreenKeyboard last { get; set; }
 		public static bool visible => last != null && last.active;
-		public static Rect area => new Rect(0, 0, 0, 0);
 
-		Status st = Status.Visible;
 		public string text { get; set; }
 		public bool active { get; set; } = true;
 		public TouchScreenKeyboardType type { get; private set; }
 		public bool secure { get; private set; }
 		public int characterLimit { get; set; }
-		public bool done => st != Status.Visible;
-		public bool wasCanceled => st == Status.Canceled;
-
-		// the host closes the keyboard by setting status (Done/Canceled)
-		public Status status
-		{
-			get { return st; }
-			set { st = value; if (value != Status.Visible) active = false; }
-		}
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "", int characterLimit = 0)
 		{
@@ -103,12 +83,8 @@ namespace UnityEngine
 		public int requestedHeight { get; set; }
 		public float requestedFPS { get; set; }
 		public bool isPlaying { get; private set; }
-		public int videoRotationAngle => 0;
-		public bool videoVerticallyMirrored => false;
 
-		public WebCamTexture() : this("", 0, 0, 0) { }
 		public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }
-		public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 0) { }
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS = 0)
 		{
 			WebCamDevice[] all = devices;
@@ -144,8 +120,6 @@ namespace UnityEngine
 			if (pixels != null) Array.Copy(pixels, result, Math.Min(pixels.Length, result.Length));
 			return result;
 		}
-
-		public Color[] GetPixels() => Array.ConvertAll(GetPixels32(), c => (Color)c);
 
 		// reads the image again when the path or its modification time changes (rows bottom-up as in Unity)
 		void Refresh()
