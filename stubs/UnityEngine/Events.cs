@@ -29,7 +29,6 @@ namespace UnityEngine.Events
 		{
 			m_Persistent.Add(new Persistent { target = target, method = methodName, argument = argument, hasArgument = true });
 		}
-		public int GetPersistentEventCount() { return m_Persistent.Count; }
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		protected void AddCall(Delegate d) { if (d != null) m_Calls.Add(d); }
@@ -94,7 +93,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		public void Invoke()
 		{
 			InvokePersistent();
@@ -118,7 +116,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1)
 		{
 			InvokePersistent(arg0, arg1);
@@ -130,7 +127,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
 		{
 			InvokePersistent(arg0, arg1, arg2);
@@ -142,7 +138,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent<T0, T1, T2, T3> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2, T3> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
 		{
 			InvokePersistent(arg0, arg1, arg2, arg3);
