@@ -7,9 +7,7 @@ namespace UnityEngine
 	public partial class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => HitTest(ray, maxDistance, out hitInfo);
 		internal virtual bool HitTest(Ray ray, float maxDistance, out RaycastHit hit) { hit = default; return false; }
 	}
 
@@ -25,7 +23,6 @@ namespace UnityEngine
 		}
 
 		public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-		public override Bounds bounds => m_Mesh == null ? base.bounds : Renderer.TransformBounds(m_Mesh.VertexBounds(), transform.localToWorldMatrix);
 
 		// Möller–Trumbore on both faces. The ray is taken into the mesh's local space; since the world direction is
 		// unit length, the local ray parameter equals the world distance.
@@ -42,7 +39,6 @@ namespace UnityEngine
 			Vector3[] v = mesh.m_Vertices;
 			float best = maxDistance;
 			int bestFace = -1, face = 0;
-			float bu = 0, bv = 0;
 			for (int s = 0; s < mesh.m_Indices.Length; s++)
 			{
 				if (mesh.m_Topology[s] != MeshTopology.Triangles) continue;
@@ -62,7 +58,7 @@ namespace UnityEngine
 					if (w < 0f || u + w > 1f) continue;
 					float dist = Vector3.Dot(e2, q) * inv;
 					if (dist < 0f || dist > best || (dist == best && bestFace >= 0)) continue;
-					best = dist; bestFace = face; bu = u; bv = w;
+					best = dist; bestFace = face;
 				}
 			}
 			if (bestFace < 0) return false;
@@ -73,9 +69,6 @@ namespace UnityEngine
 			hit.m_Point = ray.GetPoint(best);
 			hit.m_Normal = n;
 			hit.m_Distance = best;
-			hit.m_FaceID = bestFace;
-			hit.m_Barycentric = new Vector3(1f - bu - bv, bu, bv);
-			hit.m_Collider = this;
 			return true;
 		}
 
@@ -96,10 +89,7 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(ray, out _, maxDistance, layerMask);
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => Raycast(origin, direction, out _, maxDistance, layerMask);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default;
@@ -122,8 +112,6 @@ namespace UnityEngine
 				if (c.HitTest(ray, maxDistance, out RaycastHit h)) hits.Add(h);
 			return hits.ToArray();
 		}
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-			=> direction.sqrMagnitude > 0f ? RaycastAll(new Ray(origin, direction), maxDistance, layerMask) : new RaycastHit[0];
 
 		static IEnumerable<Collider> Colliders(int layerMask)
 		{
@@ -140,11 +128,6 @@ namespace UnityEngine
 			s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast"; s_Names[4] = "Water"; s_Names[5] = "UI";
 		}
 
-		int m_Mask;
-		public int value { get => m_Mask; set => m_Mask = value; }
-		public static implicit operator int(LayerMask mask) => mask.m_Mask;
-		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
 		// Host API: names a layer (the player registers the project's own layers, e.g. "VRUI").
 		public static void Register(int layer, string name)
 		{
@@ -152,7 +135,6 @@ namespace UnityEngine
 			s_Names[layer] = name;
 		}
 
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
 		public static int NameToLayer(string layerName)
 		{
 			if (!string.IsNullOrEmpty(layerName))
