@@ -6,30 +6,19 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum TouchType { Direct, Indirect, Stylus }
 
 	public partial struct Touch
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
-		public TouchType type { get; set; }
-		public float pressure { get; set; }
 	}
 
 	public partial class Gyroscope
 	{
 		public bool enabled { get; set; }
 		public Quaternion attitude { get; set; } = Quaternion.identity;
-		public Vector3 rotationRate { get; set; }
-		public Vector3 rotationRateUnbiased { get; set; }
-		public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
-		public Vector3 userAcceleration { get; set; }
-		public float updateInterval { get; set; } = 1f / 60f;
 	}
 
 	public static partial class Input
@@ -38,16 +27,12 @@ namespace UnityEngine
 		static readonly HashSet<string> liveKeys = new HashSet<string>(), curKeys = new HashSet<string>(), prevKeys = new HashSet<string>();
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		static Touch[] liveTouches = new Touch[0];
-		static bool explicitFrames;
 		static int lastFrame = -1;
 
 		public static Vector3 mousePosition { get; private set; }
 		public static Vector3 acceleration { get; set; } = new Vector3(0f, -1f, 0f);
 		public static Gyroscope gyro { get; } = new Gyroscope();
 		public static string[] joystickNames { get; set; } = new string[0];
-		public static bool touchSupported { get; set; } = true;
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
 
 		// host API
 		public static void SetTouches(params Touch[] touches) { liveTouches = touches ?? new Touch[0]; }
@@ -56,9 +41,6 @@ namespace UnityEngine
 		public static void SetKey(KeyCode key, bool down) { Set("k:" + key, down); }
 		public static void SetMouseButton(int button, bool down) { Set("m:" + button, down); }
 		public static void SetMouse(Vector3 position, bool down) { mousePosition = position; SetMouseButton(0, down); }
-
-		// called by the host at the start of each frame (once called, the host drives frames; else frames follow EngineHost.frameCount)
-		public static void NextFrame() { explicitFrames = true; Advance(); }
 
 		static void Set(string id, bool down) { if (down) liveKeys.Add(id); else liveKeys.Remove(id); }
 
@@ -72,7 +54,6 @@ namespace UnityEngine
 
 		static void Sync()
 		{
-			if (explicitFrames) return;
 			int f = EngineHost.frameCount;
 			if (f != lastFrame) { lastFrame = f; Advance(); }
 		}
@@ -86,43 +67,19 @@ namespace UnityEngine
 		public static Touch GetTouch(int index) => liveTouches[index];
 
 		public static bool GetMouseButton(int button) => Held("m:" + button);
-		public static bool GetMouseButtonDown(int button) => Down("m:" + button);
 		public static bool GetMouseButtonUp(int button) => Up("m:" + button);
 
 		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-		public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 		public static bool GetButton(string buttonName) => Held("b:" + buttonName);
 		public static bool GetButtonDown(string buttonName) => Down("b:" + buttonName);
 		public static bool GetButtonUp(string buttonName) => Up("b:" + buttonName);
 
-		public static bool GetKey(KeyCode key) => Held(KeyId(key));
 		public static bool GetKeyDown(KeyCode key) => Down(KeyId(key));
-		public static bool GetKeyUp(KeyCode key) => Up(KeyId(key));
-		public static bool GetKey(string name) => GetKey(ParseKey(name));
-		public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
-		public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
-
-		public static bool anyKey { get { Sync(); return curKeys.Any(k => !k.StartsWith("b:")); } }
-		public static bool anyKeyDown { get { Sync(); return curKeys.Any(k => !k.StartsWith("b:") && !prevKeys.Contains(k)); } }
 
 		public static string[] GetJoystickNames() => (string[])joystickNames.Clone();
 
 		// mouse keycodes share the mouse button state, as in Unity
 		static string KeyId(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6 ? "m:" + (key - KeyCode.Mouse0) : "k:" + key;
-
-		// Unity's key names: "space", "a", "1", "escape", "return", "up", "joystick button 0", "mouse 0", "[1]"...
-		static KeyCode ParseKey(string name)
-		{
-			string n = (name ?? "").Trim().ToLowerInvariant();
-			if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-			if (n.StartsWith("[") && n.EndsWith("]") && n.Length == 3 && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-			if (n.StartsWith("joystick button ") && int.TryParse(n.Substring(16), out int j)) return KeyCode.JoystickButton0 + j;
-			if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m)) return KeyCode.Mouse0 + m;
-			if (n == "up" || n == "down" || n == "left" || n == "right") n += "arrow";
-			if (n == "enter") return KeyCode.KeypadEnter;
-			if (Enum.TryParse(n.Replace(" ", ""), true, out KeyCode k)) return k;
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
 	}
 
 	public enum KeyCode
