@@ -115,13 +115,6 @@ namespace UnityEngine
 			return target;
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-			if (string.IsNullOrEmpty(json)) return;
-			Populate(Parse(json), objectToOverwrite);
-		}
-
 		static JObject Parse(string json)
 		{
 			JToken token;
