@@ -6,7 +6,6 @@ namespace UnityEngine
 	public partial class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> s_ByName = new Dictionary<string, Shader>();
-		static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
 		Shader() { }
 
 		// the project's shaders are not shipped: any name answers one shared named Shader
@@ -19,25 +18,14 @@ namespace UnityEngine
 				return s;
 			}
 		}
-		public static int PropertyToID(string name)
-		{
-			lock (s_Ids)
-			{
-				if (!s_Ids.TryGetValue(name, out int id)) s_Ids[name] = id = s_Ids.Count + 1;
-				return id;
-			}
-		}
 		public int renderQueue => 2000;
-		public bool isSupported => true;
 	}
 
 	public partial class Material : Object
 	{
 		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-		readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
 		readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-		readonly Dictionary<string, string> m_Tags = new Dictionary<string, string>();
 		readonly HashSet<string> m_Keywords = new HashSet<string>();
 		int m_RenderQueue = -1;
 
@@ -57,41 +45,21 @@ namespace UnityEngine
 		}
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public string[] shaderKeywords
-		{
-			get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; }
-			set { m_Keywords.Clear(); if (value != null) m_Keywords.UnionWith(value); }
-		}
 
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
 		public Color GetColor(string name) { return m_Colors.TryGetValue(name, out var c) ? c : name == "_Color" ? Color.white : default; }
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-		public float GetFloat(string name) { return m_Floats.TryGetValue(name, out var f) ? f : 0f; }
 		public void SetInt(string name, int value) { m_Floats[name] = value; }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
-		public Vector4 GetVector(string name) { return m_Vectors.TryGetValue(name, out var v) ? v : default; }
 		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
 		public Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out var t) ? t : null; }
-		public bool HasProperty(string name)
-		{
-			return name == "_Color" || name == "_MainTex" || m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name)
-				|| m_Vectors.ContainsKey(name) || m_Textures.ContainsKey(name);
-		}
 		public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-		public void SetOverrideTag(string tag, string val) { m_Tags[tag] = val; }
-		public string GetTag(string tag, bool searchFallbacks) { return GetTag(tag, searchFallbacks, ""); }
-		public string GetTag(string tag, bool searchFallbacks, string defaultValue) { return m_Tags.TryGetValue(tag, out var v) ? v : defaultValue; }
 
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
 			foreach (var p in mat.m_Colors) m_Colors[p.Key] = p.Value;
 			foreach (var p in mat.m_Floats) m_Floats[p.Key] = p.Value;
-			foreach (var p in mat.m_Vectors) m_Vectors[p.Key] = p.Value;
 			foreach (var p in mat.m_Textures) m_Textures[p.Key] = p.Value;
-			foreach (var p in mat.m_Tags) m_Tags[p.Key] = p.Value;
 			m_Keywords.Clear();
 			m_Keywords.UnionWith(mat.m_Keywords);
 			m_RenderQueue = mat.m_RenderQueue;
