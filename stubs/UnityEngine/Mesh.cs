@@ -16,7 +16,6 @@ namespace UnityEngine
 	{
 		internal Vector3[] m_Vertices = new Vector3[0];
 		Vector3[] m_Normals;
-		Vector4[] m_Tangents;
 		Vector2[] m_UV, m_UV2;
 		Color[] m_Colors;
 		Color32[] m_Colors32;
@@ -38,7 +37,6 @@ namespace UnityEngine
 		}
 
 		public int vertexCount => m_Vertices.Length;
-		public bool isReadable => true;
 
 		public Vector3[] vertices
 		{
@@ -63,18 +61,8 @@ namespace UnityEngine
 			}
 		}
 		public Vector3[] normals { get => Copy(m_Normals); set { if (CheckChannel(value, "normals")) m_Normals = Copy(value); } }
-		public Vector4[] tangents { get => Copy(m_Tangents); set { if (CheckChannel(value, "tangents")) m_Tangents = Copy(value); } }
 		public Vector2[] uv { get => Copy(m_UV); set { if (CheckChannel(value, "uv")) m_UV = Copy(value); } }
 		public Vector2[] uv2 { get => Copy(m_UV2); set { if (CheckChannel(value, "uv2")) m_UV2 = Copy(value); } }
-		public Color[] colors
-		{
-			get
-			{
-				if (m_Colors != null || m_Colors32 == null) return Copy(m_Colors);
-				return Array.ConvertAll(m_Colors32, c => (Color)c);
-			}
-			set { if (CheckChannel(value, "colors")) { m_Colors = Copy(value); m_Colors32 = null; } }
-		}
 		public Color32[] colors32
 		{
 			get
@@ -99,20 +87,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int subMeshCount
-		{
-			get => m_Indices.Length;
-			set
-			{
-				if (value < 0) { Debug.LogError("Mesh.subMeshCount can't be negative."); return; }
-				int old = m_Indices.Length;
-				Array.Resize(ref m_Indices, value);
-				Array.Resize(ref m_Topology, value);
-				for (int i = old; i < value; i++) m_Indices[i] = new int[0];
-			}
-		}
-
-		public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
 		public int[] triangles
 		{
@@ -157,7 +131,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
 		{
 			if (!CheckSubMesh(submesh) || !CheckIndices(indices, topology)) return;
@@ -167,17 +140,13 @@ namespace UnityEngine
 			m_Topology[submesh] = topology;
 			if (calculateBounds) RecalculateBounds();
 		}
-		public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh, true);
-		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) => SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds);
-		public int[] GetIndices(int submesh) => submesh >= 0 && submesh < m_Indices.Length ? Copy(m_Indices[submesh]) : throw new IndexOutOfRangeException("Specified sub mesh is out of range. Must be greater or equal to 0 and less than subMeshCount.");
 		public MeshTopology GetTopology(int submesh) => submesh >= 0 && submesh < m_Topology.Length ? m_Topology[submesh] : throw new IndexOutOfRangeException("Specified sub mesh is out of range. Must be greater or equal to 0 and less than subMeshCount.");
-		public int[] GetTriangles(int submesh) => GetTopology(submesh) == MeshTopology.Triangles ? Copy(m_Indices[submesh]) : new int[0];
 
 		public void Clear() => Clear(true);
 		public void Clear(bool keepVertexLayout)
 		{
 			m_Vertices = new Vector3[0];
-			m_Normals = null; m_Tangents = null; m_UV = null; m_UV2 = null; m_Colors = null; m_Colors32 = null;
+			m_Normals = null; m_UV = null; m_UV2 = null; m_Colors = null; m_Colors32 = null;
 			m_Indices = new[] { new int[0] };
 			m_Topology = new[] { MeshTopology.Triangles };
 			m_Bounds = default;
@@ -201,51 +170,12 @@ namespace UnityEngine
 		}
 
 		public void RecalculateBounds() => m_Bounds = VertexBounds();
-
-		// Area-weighted vertex normals from the triangle sub-meshes (vertices are not merged, as in Unity).
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[m_Vertices.Length];
-			for (int s = 0; s < m_Indices.Length; s++)
-			{
-				if (m_Topology[s] != MeshTopology.Triangles) continue;
-				int[] ix = m_Indices[s];
-				for (int t = 0; t + 2 < ix.Length; t += 3)
-				{
-					Vector3 a = m_Vertices[ix[t]];
-					Vector3 face = Vector3.Cross(m_Vertices[ix[t + 1]] - a, m_Vertices[ix[t + 2]] - a);
-					n[ix[t]] += face; n[ix[t + 1]] += face; n[ix[t + 2]] += face;
-				}
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-
-		public void MarkDynamic() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
-
-		internal Mesh Duplicate()
-		{
-			var m = (Mesh)Instantiate(this);
-			m.name = name + " Instance";
-			return m;
-		}
 	}
 
 	public partial class MeshFilter : Component
 	{
-		Mesh m_Mesh, m_Owned;
+		Mesh m_Mesh;
 		public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-		public Mesh mesh
-		{
-			get
-			{
-				if (m_Mesh == null) m_Mesh = m_Owned = new Mesh();
-				else if (!ReferenceEquals(m_Mesh, m_Owned)) m_Mesh = m_Owned = m_Mesh.Duplicate();
-				return m_Mesh;
-			}
-			set => m_Mesh = value;
-		}
 	}
 
 	public partial class Renderer : Component
@@ -273,11 +203,6 @@ namespace UnityEngine
 			get => m_Materials.Length > 0 ? Instance(0) : null;
 			set => sharedMaterial = value;
 		}
-		public Material[] materials
-		{
-			get { for (int i = 0; i < m_Materials.Length; i++) Instance(i); return sharedMaterials; }
-			set => sharedMaterials = value;
-		}
 
 		Material Instance(int i)
 		{
@@ -294,27 +219,6 @@ namespace UnityEngine
 			owned[i] = copy;
 			m_Owned = owned;
 			return copy;
-		}
-
-		public Bounds bounds
-		{
-			get
-			{
-				var f = GetComponent<MeshFilter>();
-				Mesh m = f != null ? f.sharedMesh : null;
-				if (m == null) return new Bounds(transform.position, Vector3.zero);
-				return TransformBounds(m.bounds, transform.localToWorldMatrix);
-			}
-		}
-
-		internal static Bounds TransformBounds(Bounds b, Matrix4x4 m)
-		{
-			Vector3 e = b.extents;
-			var ext = new Vector3(
-				Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
-				Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
-				Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
-			return new Bounds(m.MultiplyPoint3x4(b.center), ext * 2f);
 		}
 	}
 
