@@ -15,14 +15,11 @@ namespace UnityEngine
 			op.InvokeCompleted();
 			return op;
 		}
-		public static T Load<T>(string path) where T : Object { return null; }
 	}
 
 	public partial class TextAsset : Object
 	{
 		readonly byte[] m_Bytes;
-		public TextAsset() : this("") { }
-		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
 		public byte[] bytes { get { return m_Bytes; } }
