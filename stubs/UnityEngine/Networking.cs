@@ -29,8 +29,6 @@ namespace UnityEngine
 			}
 			return sb.ToString();
 		}
-
-		public static string UnEscapeURL(string s) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
 	}
 }
 
@@ -83,7 +81,7 @@ namespace UnityEngine.Networking
 	{
 		public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-		public const string kHttpVerbGET = "GET", kHttpVerbPUT = "PUT", kHttpVerbPOST = "POST", kHttpVerbHEAD = "HEAD", kHttpVerbDELETE = "DELETE";
+		public const string kHttpVerbGET = "GET", kHttpVerbPUT = "PUT";
 
 		static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
 
@@ -92,7 +90,7 @@ namespace UnityEngine.Networking
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		readonly object sync = new object();
 		UnityWebRequestAsyncOperation operation;
-		long received, expected = -1;
+		long received;
 		volatile bool done, aborted;
 
 		public string url { get; set; }
@@ -107,15 +105,9 @@ namespace UnityEngine.Networking
 		public string error { get; private set; }
 		public Result result { get; private set; } = Result.InProgress;
 		public bool isDone => done;
-		public bool isNetworkError => result == Result.ConnectionError;
-		public bool isHttpError => result == Result.ProtocolError;
 		public ulong downloadedBytes => (ulong)Interlocked.Read(ref received);
-		public float downloadProgress => done ? 1f : expected > 0 ? Math.Min(1f, Interlocked.Read(ref received) / (float)expected) : 0f;
-		public float uploadProgress => done || responseHeaders != null ? 1f : 0f;
 
-		public UnityWebRequest() { }
 		public UnityWebRequest(string url) { this.url = url; }
-		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 		public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
 		{
 			this.url = url;
@@ -133,8 +125,6 @@ namespace UnityEngine.Networking
 			if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a Request Header with a null or empty name");
 			requestHeaders[name] = value;
 		}
-
-		public string GetRequestHeader(string name) => requestHeaders.TryGetValue(name, out string v) ? v : "";
 
 		public string GetResponseHeader(string name)
 		{
@@ -232,7 +222,6 @@ namespace UnityEngine.Networking
 					long code = (long)response.StatusCode;
 					Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 					foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers.Concat(response.Content.Headers)) headers[h.Key] = string.Join(", ", h.Value);
-					expected = response.Content.Headers.ContentLength ?? -1;
 					responseCode = code;
 					responseHeaders = headers;
 					using Stream stream = await response.Content.ReadAsStreamAsync(token.Token);
@@ -265,7 +254,6 @@ namespace UnityEngine.Networking
 				return;
 			}
 			byte[] bytes = File.ReadAllBytes(path);
-			expected = bytes.Length;
 			responseCode = 200;
 			responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Content-Length"] = bytes.Length.ToString() };
 			Received(bytes, bytes.Length);
