@@ -38,13 +38,9 @@ namespace UnityEngine
 
 		public static bool HasKey(string key) { lock (s_Lock) return Data[key] != null; }
 		public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
-		public static void SetFloat(string key, float value) { Set(key, new JValue((double)value)); }
 		public static void SetString(string key, string value) { Set(key, new JValue(value ?? "")); }
 		public static int GetInt(string key, int defaultValue = 0) { var t = Get(key, JTokenType.Integer); return t == null ? defaultValue : (int)t; }
-		public static float GetFloat(string key, float defaultValue = 0f) { var t = Get(key, JTokenType.Float); return t == null ? defaultValue : (float)t; }
 		public static string GetString(string key, string defaultValue = "") { var t = Get(key, JTokenType.String); return t == null ? defaultValue : (string)t; }
-		public static void DeleteKey(string key) { lock (s_Lock) { Data.Remove(key); Save(); } }
-		public static void DeleteAll() { lock (s_Lock) { Data.RemoveAll(); Save(); } }
 		public static void Save()
 		{
 			lock (s_Lock)

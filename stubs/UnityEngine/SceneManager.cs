@@ -12,12 +12,7 @@ namespace UnityEngine.SceneManagement
 	{
 		readonly int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
-		public int buildIndex { get { return m_Handle; } }
 		public string name { get { return SceneManager.NameOf(m_Handle); } }
-		public bool isLoaded { get { return m_Handle == SceneManager.s_Current && m_Handle >= 0 || m_Handle == -1; } }
-		public bool IsValid() { return m_Handle >= -1; }
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
 		public override bool Equals(object o) { return o is Scene s && s.m_Handle == m_Handle; }
 		public override int GetHashCode() { return m_Handle; }
 	}
@@ -54,15 +49,6 @@ namespace UnityEngine.SceneManagement
 				return;
 			}
 			s_Pending = i;
-		}
-		public static void LoadScene(int sceneBuildIndex)
-		{
-			if (sceneBuildIndex < 0 || sceneBuildIndex >= s_Scenes.Count)
-			{
-				Debug.LogError("Cannot load scene: Invalid scene index " + sceneBuildIndex);
-				return;
-			}
-			s_Pending = sceneBuildIndex;
 		}
 
 		internal static void ResetState() { s_Pending = -2; s_Current = -2; }

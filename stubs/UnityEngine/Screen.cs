@@ -19,11 +19,6 @@ namespace UnityEngine
 		public static float dpi { get; set; } = 420f;
 		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static bool autorotateToPortrait { get; set; } = true;
-		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
-		public static bool autorotateToLandscapeLeft { get; set; } = true;
-		public static bool autorotateToLandscapeRight { get; set; } = true;
-		public static Rect safeArea => new Rect(0, 0, w, h);
 
 		// host API: the device's screen; under AutoRotation a landscape size reads as a landscape orientation
 		public static void SetResolution(int width, int height, bool fullscreen)

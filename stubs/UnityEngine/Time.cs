@@ -6,7 +6,7 @@ namespace UnityEngine
 	public static partial class Time
 	{
 		static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-		static double s_Time, s_Unscaled, s_LastReal = -1;
+		static double s_Time, s_LastReal = -1;
 
 		public static float timeScale { get; set; } = 1f;
 		public static float deltaTime { get; private set; }
@@ -14,10 +14,7 @@ namespace UnityEngine
 		public static float smoothDeltaTime { get; private set; }
 		public static float time { get { return (float)s_Time; } }
 		public static double timeAsDouble { get { return s_Time; } }
-		public static float unscaledTime { get { return (float)s_Unscaled; } }
-		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
 		public static double realtimeSinceStartupAsDouble { get { return s_Clock.Elapsed.TotalSeconds; } }
-		public static int frameCount { get { return EngineHost.frameCount; } }
 
 		internal static void NewFrame()
 		{
@@ -25,7 +22,6 @@ namespace UnityEngine
 			double d = s_LastReal < 0 ? 0.02 : now - s_LastReal;
 			s_LastReal = now;
 			unscaledDeltaTime = (float)d;
-			s_Unscaled += d;
 			d = System.Math.Min(d, 1.0 / 3) * timeScale;
 			deltaTime = (float)d;
 			s_Time += d;
