@@ -1,4 +1,4 @@
-// Stand-in for Unity's Texture, Texture2D, RenderTexture, Cubemap and Sprite (engine not rebuilt): pixels kept in memory, PNG/JPEG via Stb.
+// Stand-in for Unity's Texture, Texture2D, RenderTexture and Sprite (engine not rebuilt): pixels kept in memory, PNG/JPEG via Stb.
 using System;
 using System.IO;
 
@@ -10,7 +10,6 @@ namespace UnityEngine.Rendering
 namespace UnityEngine
 {
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 	public enum TextureFormat
 	{
 		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14,
@@ -25,9 +24,6 @@ namespace UnityEngine
 		public virtual int width { get { return m_Width; } set { m_Width = value; } }
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
 		public virtual Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
 	}
 
@@ -37,7 +33,6 @@ namespace UnityEngine
 		byte[] m_Raw;
 		public TextureFormat format { get; private set; }
 		public int mipmapCount { get; private set; }
-		public bool isReadable => true;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -55,15 +50,6 @@ namespace UnityEngine
 			m_Raw = null;
 		}
 
-		public static Texture2D whiteTexture => Filled(new Color32(255, 255, 255, 255));
-		public static Texture2D blackTexture => Filled(new Color32(0, 0, 0, 0));
-		static Texture2D Filled(Color32 c)
-		{
-			var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-			for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c;
-			return t;
-		}
-
 		int Index(int x, int y)
 		{
 			if (m_Width == 0 || m_Height == 0) return -1;
@@ -77,23 +63,6 @@ namespace UnityEngine
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
 			m_Pixels[y * m_Width + x] = color;
 		}
-		public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * m_Width), (int)(v * m_Height)); }
-		public Color[] GetPixels() { return Array.ConvertAll(m_Pixels, c => (Color)c); }
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			var r = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
-			return r;
-		}
-		public void SetPixels(Color[] colors)
-		{
-			if (colors == null || colors.Length < m_Pixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data is too small");
-			for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];
-		}
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-		{
-			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-		}
 		public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
 		public void SetPixels32(Color32[] colors)
 		{
@@ -102,11 +71,7 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public void Compress(bool highQuality) { }
-		public bool Resize(int width, int height) { Alloc(width, height); return true; }
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; Alloc(width, height); return true; }
 
 		// the screen is never drawn by the stand-in renderer: it reads as opaque black
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -175,50 +140,22 @@ namespace UnityEngine
 			new StbImageWriteSharp.ImageWriter().WritePng(ToRgba(true), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
 			return ms.ToArray();
 		}
-		public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-		public byte[] EncodeToJPG(int quality)
-		{
-			if (m_Width == 0 || m_Height == 0) return null;
-			using var ms = new MemoryStream();
-			new StbImageWriteSharp.ImageWriter().WriteJpg(ToRgba(true), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, quality);
-			return ms.ToArray();
-		}
-	}
-
-	public partial class Cubemap : Texture
-	{
-		public TextureFormat format { get; private set; }
-		public Cubemap(int width, TextureFormat format, bool mipChain)
-		{
-			m_Width = m_Height = width;
-			this.format = format;
-			dimension = Rendering.TextureDimension.Cube;
-		}
-		public void Apply() { }
 	}
 
 	public partial class RenderTexture : Texture
 	{
-		bool m_Created;
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_Width = width; m_Height = height;
 			this.depth = depth;
 			this.format = format;
 		}
-		public static RenderTexture active { get; set; }
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 		public bool useMipMap { get; set; }
 		public bool autoGenerateMips { get; set; } = true;
-		public bool Create() { m_Created = true; return true; }
-		public bool IsCreated() { return m_Created; }
-		public void Release() { m_Created = false; }
-		public void DiscardContents() { }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
-		public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
+		public bool Create() { return true; }
 	}
 
 	public partial class Sprite : Object
@@ -226,10 +163,8 @@ namespace UnityEngine
 		Sprite() { }
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect => rect;
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
-		public Bounds bounds => new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
