@@ -1,14 +1,10 @@
-// Stand-in for Unity's UnityEngine.Canvas, CanvasGroup, Font and TextGenerator (engine not rebuilt): UI state only, nothing drawn.
+// Stand-in for Unity's UnityEngine.Canvas, CanvasGroup and TextGenerator (engine not rebuilt): UI state only, nothing drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-	public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
 	[RequireComponent(typeof(RectTransform))]
 	public partial class Canvas : Behaviour
@@ -67,14 +63,6 @@ namespace UnityEngine
 		public bool interactable { get; set; } = true;
 		public bool blocksRaycasts { get; set; } = true;
 		public bool ignoreParentGroups { get; set; }
-	}
-
-	public partial class Font : Object
-	{
-		public Font() { }
-		public Font(string name) { this.name = name; }
-		public int fontSize { get; set; }
-		public bool dynamic => true;
 	}
 
 	// what Unity's text layout reports; measured with a plain monospace model (char width 0.5*size, line height 1.15*size)

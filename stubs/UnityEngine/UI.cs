@@ -12,8 +12,6 @@ namespace UnityEngine.UI
 		internal readonly List<Color32> m_Colors = new List<Color32>();
 		internal readonly List<Vector2> m_Uv0 = new List<Vector2>();
 		internal readonly List<int> m_Indices = new List<int>();
-		public int currentVertCount => m_Positions.Count;
-		public int currentIndexCount => m_Indices.Count;
 		public void Clear() { m_Positions.Clear(); m_Colors.Clear(); m_Uv0.Clear(); m_Indices.Clear(); }
 		public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { m_Positions.Add(position); m_Colors.Add(color); m_Uv0.Add(uv0); }
 		public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
@@ -33,7 +31,6 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_Color; } set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
 		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; } }
 		public virtual Material defaultMaterial => defaultGraphicMaterial;
-		public virtual Texture mainTexture => null;
 		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public RectTransform rectTransform => transform as RectTransform;
 		public Canvas canvas
@@ -59,9 +56,6 @@ namespace UnityEngine.UI
 			OnPopulateMesh(vh);
 			mesh = vh;
 		}
-		public virtual void SetMaterialDirty() { }
-		public virtual void SetLayoutDirty() { }
-		public virtual void SetNativeSize() { }
 		protected virtual void OnPopulateMesh(VertexHelper vh)
 		{
 			vh.Clear();
@@ -76,12 +70,10 @@ namespace UnityEngine.UI
 			vh.AddTriangle(2, 3, 0);
 		}
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a); }
 	}
 
 	public abstract partial class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public partial class Text : MaskableGraphic
@@ -89,61 +81,34 @@ namespace UnityEngine.UI
 		[SerializeField] string m_Text = "";
 		TextGenerator m_Generator;
 		public virtual string text { get { return m_Text; } set { value ??= ""; if (m_Text != value) { m_Text = value; SetVerticesDirty(); } } }
-		public Font font { get; set; }
 		public int fontSize { get; set; } = 14;
-		public FontStyle fontStyle { get; set; }
-		public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-		public bool alignByGeometry { get; set; }
-		public bool supportRichText { get; set; } = true;
 		public bool resizeTextForBestFit { get; set; }
 		public int resizeTextMinSize { get; set; } = 10;
 		public int resizeTextMaxSize { get; set; } = 40;
 		public float lineSpacing { get; set; } = 1f;
-		public HorizontalWrapMode horizontalOverflow { get; set; }
-		public VerticalWrapMode verticalOverflow { get; set; }
 		public TextGenerator cachedTextGenerator => m_Generator != null && m_Generator.m_Owner == this ? m_Generator : (m_Generator = new TextGenerator(this));
-		public TextGenerator cachedTextGeneratorForLayout => cachedTextGenerator;
-		public virtual float preferredWidth => (m_Text ?? "").Length * 0.5f * fontSize;
-		public virtual float preferredHeight => rectTransform == null ? 1.15f * fontSize : TextGenerator.LineCount(m_Text, rectTransform.rect.width, fontSize) * 1.15f * fontSize * lineSpacing;
 		protected override void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 	}
 
 	public partial class Image : MaskableGraphic
 	{
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
 		public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite != value) { m_Sprite = value; SetAllDirty(); } } }
-		public Sprite overrideSprite { get { return m_Override != null ? m_Override : m_Sprite; } set { m_Override = value; } }
-		Sprite m_Override;
-		public Type type { get; set; }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-		public int fillOrigin { get; set; }
-		public bool fillClockwise { get; set; } = true;
-		public bool fillCenter { get; set; } = true;
 		public bool preserveAspect { get; set; }
-		public float alphaHitTestMinimumThreshold { get; set; }
-		public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
 	}
 
 	public partial class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-		public override Texture mainTexture => texture;
 	}
 
 	[RequireComponent(typeof(RectTransform))]
 	public partial class Selectable : UIBehaviour
 	{
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
 		[SerializeField] bool m_Interactable = true;
-		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public Graphic targetGraphic { get; set; }
-		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
-		public Transition transition { get; set; } = Transition.ColorTint;
 		protected virtual void Awake() { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); }
 
 		// interactable, and not inside a CanvasGroup that turns interaction off
@@ -188,14 +153,11 @@ namespace UnityEngine.UI
 	public partial class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
-		public enum ToggleTransition { None = 0, Fade = 1 }
 		[SerializeField] bool m_IsOn;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		public Graphic graphic;
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 
 		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 		void Set(bool value, bool notify)
 		{
 			if (m_IsOn == value) return;
@@ -217,16 +179,8 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
 		void Set(float input, bool notify)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
@@ -239,31 +193,23 @@ namespace UnityEngine.UI
 
 	public partial class InputField : Selectable, IPointerClickHandler
 	{
-		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 		public enum InputType { Standard, AutoCorrect, Password }
-		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 		[SerializeField] string m_Text = "";
-		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public ContentType contentType { get; set; }
 		public InputType inputType { get; set; }
-		public LineType lineType { get; set; }
 		public int characterLimit { get; set; }
 		public Graphic placeholder { get; set; }
 		public Text textComponent { get; set; }
 		public bool isFocused { get; private set; }
-		public bool readOnly { get; set; }
 
 		public string text
 		{
 			get { return m_Text; }
 			set { SetText(value, true); }
 		}
-		public void SetTextWithoutNotify(string input) { SetText(input, false); }
 		void SetText(string value, bool notify)
 		{
 			value ??= "";
@@ -276,12 +222,6 @@ namespace UnityEngine.UI
 			if (notify) m_OnValueChanged.Invoke(value);
 		}
 		public void ActivateInputField() { if (CanPress) isFocused = true; }
-		public void DeactivateInputField()
-		{
-			if (!isFocused) return;
-			isFocused = false;
-			m_OnEndEdit.Invoke(m_Text);
-		}
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
 			if (!CanPress) return;
@@ -299,7 +239,6 @@ namespace UnityEngine.UI
 		public ScreenMatchMode screenMatchMode { get; set; }
 		public float matchWidthOrHeight { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public float referencePixelsPerUnit { get; set; } = 100f;
 
 		// the scale Unity applies to the canvas for the current screen size
 		public float ComputeScale()
