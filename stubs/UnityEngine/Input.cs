@@ -1,7 +1,5 @@
 // Stand-in for Unity's UnityEngine.Input (engine not rebuilt): touches, mouse, keys, buttons, axes and sensors set by the host; Down/Up compare frames.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
