@@ -203,7 +203,7 @@ namespace Zalrania.Tests
 			Assert.True(EngineHost.RunUntil(() => !VRManager.isMagicWindowEnabled && StereoscopyManager.stereoscopyEnabled && !Shown("vrFlipPanel"), 2), "turned: Cardboard");
 			EngineHost.RunFor(0.6);
 			Commands.Execute("tilt 0 0 0");
-			Assert.True(Vector3.Angle(Cam.forward, Vector3.ProjectOnPlane(Cam.forward, Vector3.up)) < 0.5f && Vector3.Angle(Cam.up, Vector3.up) < 0.5f, "a level head sees level");
+			Assert.True(Vector3.Angle(Cam.forward, Vector3.ProjectOnPlane(Cam.forward, Vector3.up)) < 0.5f && Math.Abs(Cam.right.y) < 0.01f, "a level head sees level");
 			Assert.False(Shown("panelBackground"));
 			Run("back", () => VRManager.isMagicWindowEnabled && XRSettings.loadedDeviceName == "None" && Shown("playModeUI"));
 			Run("back", () => SceneManager.GetActiveScene().name == "Scan", 3);

@@ -1,14 +1,10 @@
-// Stand-in for Unity's UnityEngine.Canvas, CanvasGroup, Font and TextGenerator (engine not rebuilt): UI state only, nothing drawn.
+// Stand-in for Unity's UnityEngine.Canvas, CanvasGroup and TextGenerator (engine not rebuilt): UI state only, nothing drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-	public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
 	[RequireComponent(typeof(RectTransform))]
 	public partial class Canvas : Behaviour
@@ -16,13 +12,10 @@ namespace UnityEngine
 		public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 		public Camera worldCamera { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public float referencePixelsPerUnit { get; set; } = 100f;
 		public float planeDistance { get; set; } = 100f;
 		public bool overrideSorting { get; set; }
 		public int sortingOrder { get; set; }
-		public bool pixelPerfect { get; set; }
 		public bool isRootCanvas => parentCanvas == null;
-		public Canvas rootCanvas { get { Canvas c = this; while (c.parentCanvas != null) c = c.parentCanvas; return c; } }
 		Canvas parentCanvas
 		{
 			get
@@ -35,7 +28,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static void ForceUpdateCanvases() { }
 
 		// as Unity drives a root screen-space canvas: sized to the screen (over scaleFactor); overlay world units are screen pixels
 		void OnEnable() { Drive(); }
@@ -73,19 +65,10 @@ namespace UnityEngine
 		public bool ignoreParentGroups { get; set; }
 	}
 
-	public partial class Font : Object
-	{
-		public Font() { }
-		public Font(string name) { this.name = name; }
-		public int fontSize { get; set; }
-		public bool dynamic => true;
-	}
-
 	// what Unity's text layout reports; measured with a plain monospace model (char width 0.5*size, line height 1.15*size)
 	public partial class TextGenerator
 	{
 		internal readonly UI.Text m_Owner;
-		public TextGenerator() { }
 		internal TextGenerator(UI.Text owner) { m_Owner = owner; }
 
 		public int fontSizeUsedForBestFit
@@ -101,7 +84,6 @@ namespace UnityEngine
 				return min;
 			}
 		}
-		public int lineCount => m_Owner == null ? 0 : LineCount(m_Owner.text, m_Owner.rectTransform.rect.width, fontSizeUsedForBestFit);
 
 		internal static int LineCount(string text, float width, int size)
 		{
