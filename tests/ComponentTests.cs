@@ -184,10 +184,12 @@ namespace Zalrania.Tests
 			v.Vibrate(10, 200);
 			v.Vibrate(10, 55);
 			v.Vibrate(10, 0);
+			v.Vibrate(2, 250);
 			v.Vibrate(new long[] { 100, 200 }, new[] { 255, 0 }, 1);
 			Assert.Equal(new[] { Vibrator + "hasAmplitudeControl()", Effect + "createWaveform([1, 4, 1, 4], -1)", Vibrate,
 				Vibrator + "hasAmplitudeControl()", Effect + "createWaveform([4, 1, 4, 1], -1)", Vibrate,
 				Vibrator + "hasAmplitudeControl()",
+				Vibrator + "hasAmplitudeControl()", Effect + "createWaveform([1, 2], -1)", Vibrate,
 				Vibrator + "hasAmplitudeControl()", Effect + "createWaveform([0, 100, 200, 0], 2)", Vibrate }, AndroidJavaObject.calls);
 
 			// before Android 8 (SDK 26) no effects: patterns go to the vibrator itself

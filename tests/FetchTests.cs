@@ -109,6 +109,11 @@ namespace Zalrania.Tests
 			Assert.Equal(("sample", "KUB_PACsample"), (pack.id, pack.key));
 			Assert.Equal(new[] { "KUB_MDLsample" }, pack.models);
 
+			// a social snapshot whose download failed (network) is fetched again
+			File.Delete(Path.Combine(ModelDir("sample"), "snapshotSocial"));
+			AssertFetched(Fetch("sample"));
+			Assert.True(File.Exists(Path.Combine(ModelDir("sample"), "snapshotSocial")));
+
 			Offline(true);
 			AssertFetched(Fetch("sample"));
 		}
@@ -129,6 +134,7 @@ namespace Zalrania.Tests
 			var o = Fetch(id, "", domain);
 			Assert.Equal(new[] { expected }, o.errors);
 			Assert.False(o.packInAtSuccess);
+			Assert.False(Logged("Exception"));
 			switch (expected)
 			{
 				case Error.NOT_FOUND:
@@ -268,6 +274,35 @@ namespace Zalrania.Tests
 			Run(fetcher.Send());
 			Assert.Equal(new long[] { 200, 401, 200 }, answers.Select(a => a.Item1));
 			Assert.Equal(new[] { true, false, true }, answers.Select(a => a.Item2.Contains("\"packId\"")));
+
+			// a gzip answer gives its text unzipped
+			var zipped = new FetcherWebRequest(Domain + "/packs/sample/metadata.json");
+			zipped.SetRequestHeader("Accept-Encoding", "gzip");
+			string text = null;
+			zipped.onSuccess.AddListener((u, code, body, data) => text = body);
+			Run(zipped.Send());
+			Assert.Equal(File.ReadAllText(DefaultModel("metadata.json")), text);
+
+			// a refused connection (nothing listens where the proxy points) is an error, not an empty success
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
+			Environment.SetEnvironmentVariable("HTTP_PROXY", "http://" + listener.LocalEndpoint);
+			listener.Stop();
+			var failures = new List<long>();
+			var unreached = new WebRequest(url);
+			unreached.onSuccess.AddListener((u, code, body) => failures.Add(-1));
+			unreached.onError.AddListener((u, code, body) => failures.Add(code));
+			var unreachedFetcher = new FetcherWebRequest(url);
+			unreachedFetcher.onSuccess.AddListener((u, code, body, data) => failures.Add(-1));
+			unreachedFetcher.onError.AddListener((u, code, body, data) => failures.Add(code));
+			try
+			{
+				Run(unreached.Send());
+				Run(unreachedFetcher.Send());
+			}
+			finally { Environment.SetEnvironmentVariable("HTTP_PROXY", proxy); }
+			Assert.Equal(new long[] { 0, 0 }, failures);
 
 			PortalServer.delayMs = 3000;
 			int timeouts = 0, answered = 0;

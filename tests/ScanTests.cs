@@ -175,7 +175,8 @@ namespace Zalrania.Tests
 				string dir = StorageManager.GetModelPath(StorageManager.GetModelKey(id));
 				Directory.CreateDirectory(dir);
 				StorageManager.SaveTextFile(dir, "metadata", metadata.Replace("\"id\":\"sample\"", "\"id\":\"" + id + "\"").Replace("\"key\":\"KUB_MDLsample\"", "\"key\":\"KUB_MDL" + id + "\"").Replace("http://www.zalrania.com\"", host + "\""));
-				File.Copy(Path.Combine(StorageManager.GetModelPath(StorageManager.GetModelKey("sample")), "snapshot"), Path.Combine(dir, "snapshot"), true);
+				foreach (string file in new[] { "snapshot", "snapshotSocial" })
+					File.Copy(Path.Combine(StorageManager.GetModelPath(StorageManager.GetModelKey("sample")), file), Path.Combine(dir, file), true);
 				PlayerPrefs.SetString("lastModelId", id);
 			}
 			string Answer(double seconds = 3)
@@ -301,6 +302,7 @@ namespace Zalrania.Tests
 			Assert.True(EngineHost.RunUntil(() => Scene == "Play", 3));
 			Assert.Equal("https://www.zalrania.com/p/sample", PlayUrl);
 			Assert.False(Deeplinker.handlingURLScheme);
+			Assert.False(Deeplinker.TestDeepLinking(), "the link was handled once");
 
 			Load("Scan");
 			Run("deeplink zalrania://www.zalrania.com/", () => Deeplinker.handlingURLScheme && Scene == "Play");

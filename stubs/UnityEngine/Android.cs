@@ -7,6 +7,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
+	// the Android UI thread runs it (the stand-in: at once)
+	public delegate void AndroidJavaRunnable();
+
 	public partial class AndroidJavaException : Exception
 	{
 		public AndroidJavaException(string message, string javaStackTrace = "") : base(message) { JavaStackTrace = javaStackTrace; }
@@ -64,6 +67,7 @@ namespace UnityEngine
 			switch (member)
 			{
 				case "currentActivity": return Obj("android.app.Activity");
+				case "runOnUiThread": ((AndroidJavaRunnable)args[0])(); return null;
 				case "SDK_INT": return sdkInt;
 				case "DIRECTORY_PICTURES": return "Pictures";
 				case "getPackageName": return Application.identifier;

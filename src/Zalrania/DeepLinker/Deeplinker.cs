@@ -65,6 +65,7 @@ namespace Zalrania.DeepLinker
                 Debug.Log( "Deeplinker << Deeplinker and modelID << " + toBeFetchedURL + " << Open player scene" );
                 PlayConductor.LoadPlayScene( toBeFetchedURL );
                 toBeFetchedURL = string.Empty;
+                modelId = string.Empty;
                 handlingURLScheme = false;
                 return true;
             }

@@ -81,6 +81,7 @@ namespace Zalrania.MobileInterop
                 if (launchIntent != null)
                 {
                     appExists = true;
+                    launchIntent.Dispose();
                 }
             }
             catch (AndroidJavaException e)
@@ -101,7 +102,9 @@ namespace Zalrania.MobileInterop
                 Debug.Log("Zalrania Interop >> CheckAppExistance >> " + app.bundleId + " : " + appExists.ToString());
             }
 
-
+            packageManager.Dispose();
+            ca.Dispose();
+            up.Dispose();
             return appExists;
         }
 
@@ -168,7 +171,7 @@ namespace Zalrania.MobileInterop
             }
             else
             {
-                string[] tmp = url.Split(new string[] { "://" }, System.StringSplitOptions.None);
+                string[] tmp = url.Split(new string[] { "://" }, 2, System.StringSplitOptions.None);
                 string newUrl = app.urlScheme + "://";
                 if (tmp.Length == 1)
                 {

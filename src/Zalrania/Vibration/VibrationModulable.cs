@@ -61,7 +61,7 @@ namespace Zalrania.Vibration
 				bool long_amplitude_is_max = (long_amplitude == amplitude);
 				
 				long_amplitude = (int)Math.Truncate(long_amplitude * milliseconds / 255f + 0.5f);
-				short_amplitude = (int)Math.Truncate(short_amplitude * milliseconds / 255f + 0.5f);
+				short_amplitude = Math.Max(1, (int)Math.Truncate(short_amplitude * milliseconds / 255f + 0.5f));
 				
 				int time = long_amplitude / short_amplitude;
 				int leave = long_amplitude % short_amplitude;

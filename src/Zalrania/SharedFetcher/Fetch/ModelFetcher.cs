@@ -101,6 +101,11 @@ namespace Zalrania.SharedFetcher.Fetch
 			{
 				return false;
 			}
+
+			if(!File.Exists(Path.Combine(fullPath, "snapshotSocial")))
+			{
+				return false;
+			}
 			
 			return true;
 

@@ -65,7 +65,7 @@ namespace Zalrania.SharedFetcher.Fetch
 			 * Set as last used pack
 			 */ 
 
-			StorageManager.SetLastUsedPack(this.packId);
+			if(this.status == ErrorSource.SUCCESS) StorageManager.SetLastUsedPack(this.packId);
 
 			if(this.status == ErrorSource.SUCCESS)
 			{
@@ -146,7 +146,7 @@ namespace Zalrania.SharedFetcher.Fetch
 				overwrite = true;
 			}
 
-			yield return this.DownloadFile(Path.Combine(this.packUrl, "version.json"), this.packPath, "version.json", false, overwrite);
+			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/version.json", this.packPath, "version.json", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 			
 			if(!CheckPackVersion(this.packKey))
@@ -155,16 +155,16 @@ namespace Zalrania.SharedFetcher.Fetch
 				yield break;
 			}
 
-			yield return this.DownloadFile(Path.Combine(this.packUrl, "metadata.json"), this.packPath, "metadata.json", false, overwrite);
+			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/metadata.json", this.packPath, "metadata.json", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(Path.Combine(this.packUrl, "kub.bin"), this.packPath, "kub.bin", false, overwrite);
+			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/kub.bin", this.packPath, "kub.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(Path.Combine(this.packUrl, "etc1.bin"), this.packPath, "etc1.bin", false, overwrite);
+			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/etc1.bin", this.packPath, "etc1.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(Path.Combine(this.packUrl, "edges.bin"), this.packPath, "edges.bin", false, overwrite);
+			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/edges.bin", this.packPath, "edges.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 			
 			this.WritePackdata();

@@ -214,7 +214,7 @@ namespace Zalrania.SharedFetcher.Tools
 		public IEnumerator FetchModel(string modelId, string domain, string password = "")
 		{
 			yield return FetchModelOnly(modelId, domain, password, true);
-			if (modelFetcher.status != Fetcher.ErrorSource.SUCCESS || !CheckModel(modelId))
+			if (modelFetcher == null || modelFetcher.status != Fetcher.ErrorSource.SUCCESS || !CheckModel(modelId))
 			{
 				yield break;
 			}

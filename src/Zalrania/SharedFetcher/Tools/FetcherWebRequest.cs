@@ -95,6 +95,8 @@ namespace Zalrania.SharedFetcher.Tools
 						{
 							this.www.Abort();
 							this.onTimeout.Invoke();
+							this.www.Dispose();
+							this.Destroy();
 							yield break;
 						}
 					}
@@ -102,10 +104,11 @@ namespace Zalrania.SharedFetcher.Tools
 					yield return new WaitForEndOfFrame();
 				}
 
-				if((www.responseCode >= 200 && www.responseCode <= 299 ) || www.responseCode == 0)
+				if((www.responseCode >= 200 && www.responseCode <= 299 ) || (www.responseCode == 0 && string.IsNullOrEmpty(www.error)))
 				{
 
 					byte[] data = www.downloadHandler.data;
+					string text = www.downloadHandler.text;
 
 					Debug.Log("FetcherWebRequest >> Send >> data size : " + data.Length);
 
@@ -133,6 +136,7 @@ namespace Zalrania.SharedFetcher.Tools
 											unzipped.Write(buffer, 0, read);
 										}
 										data = unzipped.ToArray();
+										text = System.Text.Encoding.UTF8.GetString(data);
 									}
 								}
 							}
@@ -141,7 +145,7 @@ namespace Zalrania.SharedFetcher.Tools
 
 					this.HandleProgression();
 					this.Log("Success >> " + www.responseCode);
-					this.onSuccess.Invoke(this.url, www.responseCode, www.downloadHandler.text, data);
+					this.onSuccess.Invoke(this.url, www.responseCode, text, data);
 				}
 				else
 				{

@@ -41,7 +41,7 @@ namespace Zalrania.Unpack.Feed
                     if (request.GetResponseHeader("content-encoding") == "gzip")
                     {
                         var unzipped = new MemoryStream();
-                        new System.IO.Compression.GZipStream(new MemoryStream(bytes), System.IO.Compression.CompressionMode.Decompress).CopyTo(unzipped);
+                        using (var unzipper = new System.IO.Compression.GZipStream(new MemoryStream(bytes), System.IO.Compression.CompressionMode.Decompress)) unzipper.CopyTo(unzipped);
                         bytes = unzipped.ToArray();
                     }
                     onProgress.Invoke((uint)bytes.Length);

@@ -84,6 +84,7 @@ namespace Zalrania.Unpack.Generation
             kubParser.bespoke = bespoke;
             KubOffset = 0;
             TexOffset = 0;
+            kubForEdges = null;
             buildingGeometry = true;
             buildingTextures = true;
             texParser.Initialize(useTex);

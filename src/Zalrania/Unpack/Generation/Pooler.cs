@@ -57,7 +57,7 @@ public class Pooler : ScriptableObject {
 	public Material GetMaterial(){
 		currentMaterial++;
 
-		if(currentMaterial+1 < nbAvailableMaterial){
+		if(currentMaterial < nbAvailableMaterial){
 			return materials[currentMaterial];
 		}else{
 			Material mat = new Material( Blender.shaderDiffuse );

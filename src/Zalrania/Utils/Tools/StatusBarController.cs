@@ -26,16 +26,24 @@ namespace Zalrania.Utils.Tools
 			initialized = true;
 			isVisible = show;
 			Debug.Log("StatusBarController >> DisplayStatusBar >> " + show);
+			AndroidJavaObject activity;
 			using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-			using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
-			using (AndroidJavaObject window = activity.Call<AndroidJavaObject>("getWindow"))
 			{
-				if (window != null)
-				{
-					window.Call("clearFlags", show ? FLAG_FULLSCREEN : FLAG_FORCE_NOT_FULLSCREEN);
-					window.Call("addFlags", show ? FLAG_FORCE_NOT_FULLSCREEN : FLAG_FULLSCREEN);
-				}
+				activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 			}
+			// the window belongs to the Android UI thread, not the engine's
+			activity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
+			{
+				using (activity)
+				using (AndroidJavaObject window = activity.Call<AndroidJavaObject>("getWindow"))
+				{
+					if (window != null)
+					{
+						window.Call("clearFlags", show ? FLAG_FULLSCREEN : FLAG_FORCE_NOT_FULLSCREEN);
+						window.Call("addFlags", show ? FLAG_FORCE_NOT_FULLSCREEN : FLAG_FULLSCREEN);
+					}
+				}
+			}));
 		}
 	}
 }

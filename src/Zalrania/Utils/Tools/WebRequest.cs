@@ -99,13 +99,15 @@ namespace Zalrania.Utils.Tools
                         {
                             www.Abort();
                             onTimeout.Invoke();
+                            www.Dispose();
+                            Destroy();
                             yield break;
                         }
                     }
                     yield return new WaitForEndOfFrame();
                 }
 
-                if ((www.responseCode >= 200L && www.responseCode <= 299L) || www.responseCode == 0L)
+                if ((www.responseCode >= 200L && www.responseCode <= 299L) || (www.responseCode == 0L && string.IsNullOrEmpty(www.error)))
                 {
                     HandleProgression();
                     Log("Success >> " + www.responseCode);

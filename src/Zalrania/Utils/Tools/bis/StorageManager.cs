@@ -225,7 +225,7 @@ namespace Zalrania.Utils.Tools.bis
             }
 
             // Supprime le sous-dossier lui-même s'il est différent du dossier du cache
-            if (directoryPath != cachePath + "cache")
+            if (directoryPath != cachePath)
             {
                 Directory.Delete(directoryPath);
             }
