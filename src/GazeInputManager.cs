@@ -39,7 +39,7 @@ public class GazeInputManager : MonoBehaviour {
                 if (beforeAutoGazeTimer < autoGazeDuration)
                 {
                     beforeAutoGazeTimer += Time.deltaTime;
-                    reticleBorder.fillAmount = beforeAutoGazeTimer - 1f;
+                    reticleBorder.fillAmount = (beforeAutoGazeTimer - delayBeforeAutoGaze) / (autoGazeDuration - delayBeforeAutoGaze);
                 }
                 else if (beforeAutoGazeTimer >= autoGazeDuration)
                 {

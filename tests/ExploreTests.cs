@@ -205,6 +205,9 @@ namespace Zalrania.Tests
 			Commands.Execute("tilt 0 0 0");
 			Assert.True(Vector3.Angle(Cam.forward, Vector3.ProjectOnPlane(Cam.forward, Vector3.up)) < 0.5f && Math.Abs(Cam.right.y) < 0.01f, "a level head sees level");
 			Assert.False(Shown("panelBackground"));
+			// a menu with one background image left unset still deploys
+			Object.FindObjectOfType<DeployMenu>().helpBackgroundImage = null;
+			Run("tilt 50 0 0", () => Shown("panelBackground") && !StereoscopyManager.isActive);
 			Run("back", () => VRManager.isMagicWindowEnabled && XRSettings.loadedDeviceName == "None" && Shown("playModeUI"));
 			Run("back", () => SceneManager.GetActiveScene().name == "Scan", 3);
 		}

@@ -160,6 +160,7 @@ namespace Zalrania.Tests
 			Click("OnShareButton");
 			Assert.True(Wait(() => NativeSharing.shared.Count == 1, 2));
 			Assert.True(Shown("sharePanel"));
+			Assert.False(Shown("OnHelpButton"), "no help button over the share panel");
 			Assert.StartsWith("text=https://models.example/p/sample |", NativeSharing.lastShared);
 			var qr = (Texture2D)Get<RawImage>("qrCode").texture;
 			var rgb = qr.GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b }).ToArray();
@@ -246,6 +247,8 @@ namespace Zalrania.Tests
 
 			Click("OnHelpButton");
 			Assert.True(Wait(() => Shown("helpPanelFree"), 1));
+			EngineHost.RunFor(0.1);
+			Assert.False(Shown("OnHelpButton"), "no help button over the help");
 			Click("OnHelpBackButton");
 			Assert.True(Wait(() => !Shown("helpPanelFree"), 1));
 			Click("OnTourButton");

@@ -229,9 +229,15 @@ namespace Zalrania.Tests
 		{
 			StartApp();
 			Run("send ScanConductor HandleRequestCameraResponse false", () => Shown("noCameraScreen") && !Shown("scanScreen"));
-			Run("send ScanConductor HandleRequestCameraResponse true", () => Shown("scanScreen") && CameraPlaying);
-
 			string probe = Path.Combine(StorageManager.sharedCachePath, "ZalraniaGo");
+			File.Delete(probe);
+			Directory.CreateDirectory(probe);
+			// the camera comes back while storage is not writable; storage given back in the phone's settings
+			Run("send ScanConductor HandleRequestCameraResponse true", () => Shown("storageAccessScreen") && !Shown("scanScreen"));
+			Directory.Delete(probe);
+			Commands.Execute("background");
+			Run("foreground", () => Shown("scanScreen") && CameraPlaying);
+
 			File.Delete(probe);
 			Directory.CreateDirectory(probe);
 			StartApp("storageAccessScreen");
@@ -248,6 +254,9 @@ namespace Zalrania.Tests
 			PlayerPrefs.SetInt("controllerHeight", 245);
 			StartApp();
 			Run("click ToSettingsScreen", () => Shown("settingsScreen") && !Shown("scanScreen"));
+			Commands.Execute("background");
+			Commands.Execute("foreground");
+			Assert.True(Shown("settingsScreen") && !Shown("scanScreen"), "the app came back where it was");
 			Assert.False(Reader.shouldScan || CameraPlaying);
 			var code = Commands.Find("pairingCodeText").GetComponent<Text>();
 			Assert.True(EngineHost.RunUntil(() => code.text != "", 3));

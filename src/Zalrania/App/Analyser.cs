@@ -15,7 +15,11 @@ namespace Zalrania.App
 			if (_FetchManager != null)
 			{
 				_FetchManager.onSuccess += () => Send("fetch_success");
-				_FetchManager.onFailure += (error) => Send("fetch_error", ("error", error.ToString()));
+				_FetchManager.onFailure += (error) =>
+				{
+					Send("fetch_error", ("error", error.ToString()));
+					loadStartTime = -1;
+				};
 				_FetchManager.onProgress += (progress, total) =>
 				{
 					if (loadStartTime < 0)

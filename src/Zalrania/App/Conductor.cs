@@ -291,6 +291,7 @@ namespace Zalrania.App
             t.Compress(true);
             t.Apply();
 
+            if (m_scanManagerUI.m_localModelSnapshot.sprite != null) { Destroy(m_scanManagerUI.m_localModelSnapshot.sprite.texture); Destroy(m_scanManagerUI.m_localModelSnapshot.sprite); }
             m_scanManagerUI.m_localModelSnapshot.sprite = Sprite.Create(t, new Rect(0.0f, 0.0f, t.width, t.height), new Vector2(0.5f, 0.5f));
             m_scanManagerUI.m_localModelText.text = buttonLabel;
 

@@ -203,6 +203,7 @@ namespace Zalrania.App
             switch (currentState)
             {
                 case ScreenState.Loading:
+                    fetchManager.onProgress -= OnFetchProgress;
                     unpackerManager.onUnpackProgress.RemoveListener(OnUnpackProgress);
                     onLoadingProgress.RemoveListener(loadingManagerUI.SetProgressValue);
                     break;

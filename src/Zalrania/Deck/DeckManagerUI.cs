@@ -340,6 +340,7 @@ namespace Zalrania.Deck
 			snapshotTex.Compress(true);
 			snapshotTex.Apply();
 
+			if (shareModelSnapshot.sprite != null) { Destroy(shareModelSnapshot.sprite.texture); Destroy(shareModelSnapshot.sprite); }
 			shareModelSnapshot.sprite = Sprite.Create(snapshotTex, new Rect(0, 0, snapshotTex.width, snapshotTex.height), new Vector2(.5f, .5f));
 			shareModelSnapshot.preserveAspect = true;
 		}

@@ -27,6 +27,10 @@ namespace Zalrania.Play {
             renderingTimer = renderingDelay;
         }
 
+        private void OnDestroy() {
+            Destroy(renderTexture);
+        }
+
         public void LateUpdate() {
             if (TestUseRender()) {
                 if (!textureRendered) {

@@ -433,9 +433,13 @@ public class PlayManager : MonoBehaviour
         string fileName = "ZalraniaArPicture_" + DateTime.Now.Ticks + ".png";
 
         string photosDir = Application.persistentDataPath;
+#if UNITY_ANDROID
         AndroidJavaObject externalStorage = new AndroidJavaObject("android.os.Environment");
         AndroidJavaObject pictureExternalStorage = externalStorage.CallStatic<AndroidJavaObject>("getExternalStoragePublicDirectory", externalStorage.GetStatic<string>("DIRECTORY_PICTURES"));
         photosDir = pictureExternalStorage.Call<string>("getAbsolutePath");
+        pictureExternalStorage.Dispose();
+        externalStorage.Dispose();
+#endif
 
         photosDir = Path.Combine(photosDir, "Zalrania");
 
@@ -446,6 +450,9 @@ public class PlayManager : MonoBehaviour
         if (lastPhotoPath != Path.Combine(photosDir, fileName))
         {
             File.WriteAllBytes(Path.Combine(photosDir, fileName), photoBytes);
+#if UNITY_IOS
+            _SaveImageToPhotoAlbum(Path.Combine(photosDir, fileName));
+#endif
         }
         lastPhotoPath = Path.Combine(photosDir, fileName);
         photoTexture = null;

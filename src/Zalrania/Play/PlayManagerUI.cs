@@ -393,7 +393,7 @@ namespace Zalrania.Play
         IEnumerator OnHelpButtonCoroutine()
         {
             yield return new WaitForEndOfFrame();
-            HideBurgerMenu();
+            yield return OnHideBurgerCoroutine();
             helpButton.SetActive(false);
             backButton.SetActive(false);
             ToastMenuManager.allowToast = false;
@@ -535,7 +535,7 @@ namespace Zalrania.Play
         IEnumerator OnShareBtnCoroutine()
         {
             yield return new WaitForEndOfFrame();
-            HideBurgerMenu();
+            yield return OnHideBurgerCoroutine();
             helpButton.SetActive(false);
             backButton.SetActive(false);
             sharePanel.SetActive(true);

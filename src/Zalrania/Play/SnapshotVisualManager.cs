@@ -15,6 +15,8 @@ namespace Zalrania.Play
 			{
 				photoImage = GetComponent<Image>();
 			}
+			// the previous photo is let go
+			if (photoImage.sprite != null) { Destroy(photoImage.sprite.texture); Destroy(photoImage.sprite); }
 			photoImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 			photoImage.preserveAspect = true;
 		}

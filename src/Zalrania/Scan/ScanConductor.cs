@@ -144,7 +144,10 @@ namespace Zalrania.Scan
             Debug.Log("Conductor >> OnApplicationFocus >> " + focus + " || " + currentState);
             cameraAccess = DeviceInfo.CheckCameraAvailable();
 
-            ToScanScreen();
+            if (currentState == ScreenState.Scan)
+            {
+                ToScanScreen();
+            }
 
             if (focus && haveApplicationPaused)
             {
@@ -269,6 +272,7 @@ namespace Zalrania.Scan
             else
             {
                 storageAccessScreen.SetActive(true);
+                currentState = ScreenState.StorageAccessError;
             }
         }
 
@@ -344,6 +348,7 @@ namespace Zalrania.Scan
             texturePreview.Compress(true);
             texturePreview.Apply();
 
+            if (scanManagerUI.m_localModelSnapshot.sprite != null) { Destroy(scanManagerUI.m_localModelSnapshot.sprite.texture); Destroy(scanManagerUI.m_localModelSnapshot.sprite); }
             scanManagerUI.m_localModelSnapshot.sprite = Sprite.Create(texturePreview, new Rect(0, 0, texturePreview.width, texturePreview.height), new Vector2(0.5f, 0.5f));
             scanManagerUI.m_localModelText.text = buttonLabel;
             scanManagerUI.m_localModelBtn.gameObject.SetActive(true);
@@ -394,7 +399,6 @@ namespace Zalrania.Scan
             Screen.orientation = ScreenOrientation.Portrait;
             StatusBarController.DisplayStatusBar(true);
             storageAccessScreen.SetActive(true);
-            currentState = ScreenState.StorageAccessError;
         }
 
         public void ToModelNotFoundErrorScreen()

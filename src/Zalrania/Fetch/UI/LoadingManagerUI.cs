@@ -17,6 +17,7 @@ namespace Zalrania.Fetch.UI
 		public void ResetLoading()
 		{
 			ed_progress.text = string.Empty;
+			if (ed_BGImage.sprite != null) { Destroy(ed_BGImage.sprite.texture); Destroy(ed_BGImage.sprite); }
 			ed_BGImage.sprite = null;
 			ed_BGImage.gameObject.SetActive(false);
 		}
@@ -37,6 +38,7 @@ namespace Zalrania.Fetch.UI
 
 			ed_BGImage.gameObject.SetActive(true);
 			StartCoroutine(FadeCoroutine());
+			if (ed_BGImage.sprite != null) { Destroy(ed_BGImage.sprite.texture); Destroy(ed_BGImage.sprite); }
 			ed_BGImage.sprite = Sprite.Create(snapshotTex, new Rect(0, 0, snapshotTex.width, snapshotTex.height), new Vector2(.5f, .5f));
 			ed_BGImage.preserveAspect = true;
 

@@ -78,7 +78,7 @@ namespace Zalrania.Fetch.UI
 
 			if (m_passwordInput.text != string.Empty)
 			{
-				keyboard.active = false;
+				if (keyboard != null) keyboard.active = false;
 				onConfirmPassword.Invoke(m_passwordInput.text);
 			}
 		}

@@ -124,6 +124,8 @@ namespace Zalrania.MobileVR.Exploration
         void ButtonTransition(bool positiveLerp, Image backgroundImage, Image iconImage, Text text)
         {
             isDeploying = true;
+            if (backgroundImage == null)
+                return;
             InGameButton btn = backgroundImage.gameObject.GetComponent<InGameButton>();
 
             Color lerpFromBgCol;

@@ -40,10 +40,12 @@ namespace Zalrania.Utils.Tools
 			}
 			if (qrRawImage != null)
 			{
+				if (qrRawImage.texture != null) Destroy(qrRawImage.texture);
 				qrRawImage.texture = texture;
 			}
 			if (qrImage != null)
 			{
+				if (qrImage.sprite != null) { Destroy(qrImage.sprite.texture); Destroy(qrImage.sprite); }
 				qrImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			}
 		}
