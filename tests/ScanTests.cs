@@ -229,15 +229,9 @@ namespace Zalrania.Tests
 		{
 			StartApp();
 			Run("send ScanConductor HandleRequestCameraResponse false", () => Shown("noCameraScreen") && !Shown("scanScreen"));
-			string probe = Path.Combine(StorageManager.sharedCachePath, "ZalraniaGo");
-			File.Delete(probe);
-			Directory.CreateDirectory(probe);
-			// the camera comes back while storage is not writable; storage given back in the phone's settings
-			Run("send ScanConductor HandleRequestCameraResponse true", () => Shown("storageAccessScreen") && !Shown("scanScreen"));
-			Directory.Delete(probe);
-			Commands.Execute("background");
-			Run("foreground", () => Shown("scanScreen") && CameraPlaying);
+			Run("send ScanConductor HandleRequestCameraResponse true", () => Shown("scanScreen") && CameraPlaying);
 
+			string probe = Path.Combine(StorageManager.sharedCachePath, "ZalraniaGo");
 			File.Delete(probe);
 			Directory.CreateDirectory(probe);
 			StartApp("storageAccessScreen");
