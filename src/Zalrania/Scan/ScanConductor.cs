@@ -399,6 +399,7 @@ namespace Zalrania.Scan
             Screen.orientation = ScreenOrientation.Portrait;
             StatusBarController.DisplayStatusBar(true);
             storageAccessScreen.SetActive(true);
+            currentState = ScreenState.StorageAccessError;
         }
 
         public void ToModelNotFoundErrorScreen()
