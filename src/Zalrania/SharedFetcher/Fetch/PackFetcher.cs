@@ -65,10 +65,9 @@ namespace Zalrania.SharedFetcher.Fetch
 			 * Set as last used pack
 			 */ 
 
-			if(this.status == ErrorSource.SUCCESS) StorageManager.SetLastUsedPack(this.packId);
-
 			if(this.status == ErrorSource.SUCCESS)
 			{
+				StorageManager.SetLastUsedPack(this.packId);
 				this.onFetchSuccess();
 			}
 			else

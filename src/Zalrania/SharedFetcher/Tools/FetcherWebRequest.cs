@@ -108,7 +108,7 @@ namespace Zalrania.SharedFetcher.Tools
 				{
 
 					byte[] data = www.downloadHandler.data;
-					string text = www.downloadHandler.text;
+					string text = null;
 
 					Debug.Log("FetcherWebRequest >> Send >> data size : " + data.Length);
 
@@ -145,7 +145,7 @@ namespace Zalrania.SharedFetcher.Tools
 
 					this.HandleProgression();
 					this.Log("Success >> " + www.responseCode);
-					this.onSuccess.Invoke(this.url, www.responseCode, text, data);
+					this.onSuccess.Invoke(this.url, www.responseCode, text ?? www.downloadHandler.text, data);
 				}
 				else
 				{
