@@ -201,8 +201,7 @@ public class SettingsManager : MonoBehaviour {
 
         www.onSuccess.AddListener((message, responseCode, textData) =>
         {
-            OculusGoPairingCode pairingCode = new OculusGoPairingCode();
-            pairingCode = JsonUtils.Deserialize<OculusGoPairingCode>(textData);
+            OculusGoPairingCode pairingCode = JsonUtils.Deserialize<OculusGoPairingCode>(textData);
 
             pairingCodeText.text = pairingCode.id;
 

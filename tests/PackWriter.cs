@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Zalrania.Tests
 {
-	// Writes packs in the layout read by KubParser.2.cs (kub.bin), TexParser.cs (etc1.bin) and Generator.ParseEdges (edges.bin).
+	// Writes packs in the layout read by KubParser.cs (kub.bin), TexParser.cs (etc1.bin) and Generator.ParseEdges (edges.bin).
 	// Vectors are float[3] in kub units; colours byte[4] RGBA.
 	public static class PackWriter
 	{

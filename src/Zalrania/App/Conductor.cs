@@ -14,7 +14,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Text.RegularExpressions;
-using newregex = System.Text.RegularExpressions;
 
 namespace Zalrania.App
 {
@@ -26,7 +25,7 @@ namespace Zalrania.App
     {
         private enum ScreenState { Scan, NoNetworkError, NoCameraError, WrongQrcodeError, SomethingWrongError, StorageError, StorageAccessError, ModelNotFoundError, Error, Loading, Password, Play };
 
-        // Events to synchronize progress callbacks of understansion and unpacking
+        // Events to synchronize progress callbacks of download and unpacking
         public class ProgressionEvent : UnityEvent<float> { };
         public ProgressionEvent onLoadingProgress = new ProgressionEvent();
 
@@ -434,10 +433,10 @@ namespace Zalrania.App
             if (DeviceInfo.HasConnection())
             {
 
-                newregex.Regex peggedQrcode = new newregex.Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/p/([0-9a-zA-Z]+)_([0-9a-zA-Z]+)");
-                newregex.Regex arQrcode = new newregex.Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/ar/([0-9a-zA-Z])");
-                newregex.Regex vrQrcode = new newregex.Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/vr/([0-9a-zA-Z])");
-                newregex.Regex Qrcode = new newregex.Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/p/([0-9a-zA-Z])");
+                Regex peggedQrcode = new Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/p/([0-9a-zA-Z]+)_([0-9a-zA-Z]+)");
+                Regex arQrcode = new Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/ar/([0-9a-zA-Z])");
+                Regex vrQrcode = new Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/vr/([0-9a-zA-Z])");
+                Regex Qrcode = new Regex(@"(https?://((dev|test|it|experiments|fusion|preprod|www).)?zalrania.com)/p/([0-9a-zA-Z])");
 
                 toBeFetchedUrl = encodedString;
 

@@ -498,24 +498,23 @@ namespace Zalrania.App
                 storedPath = StorageManager.GetModelPath(modelDescriptor.key);
             }
 
-            // winner bytes are bytes of predefined snapshot file
-            byte[] winnerBytes = null;
+            byte[] snapshot = null;
 
             if (modelDescriptor.storedLocal)
             {
-                winnerBytes = null;
+                snapshot = null;
             }
             else if (File.Exists(Path.Combine(storedPath, "snapshot_hd")))
             {
-                winnerBytes = StorageManager.ReadBinaryFile(storedPath, "snapshot_hd");
+                snapshot = StorageManager.ReadBinaryFile(storedPath, "snapshot_hd");
             }
             else
             {
-                winnerBytes = StorageManager.ReadBinaryFile(storedPath, "snapshot");
+                snapshot = StorageManager.ReadBinaryFile(storedPath, "snapshot");
             }
 
-            Debug.Log(winnerBytes != null ? winnerBytes.Length : 0);
-            loadingManagerUI.SetLoadingSnapshot(winnerBytes);
+            Debug.Log(snapshot != null ? snapshot.Length : 0);
+            loadingManagerUI.SetLoadingSnapshot(snapshot);
         }
 
         void HandleUnpack(Bounds bounds)

@@ -68,20 +68,20 @@ namespace Zalrania.MobileInterop
 
             try
             {
-                AndroidJavaObject launchIntent;
+                AndroidJavaObject packageInfo;
                 if (isDev)
                 {
-                    launchIntent = packageManager.Call<AndroidJavaObject>("getPackageInfo", new object[2] { app.bundleIdDev, 0 });
+                    packageInfo = packageManager.Call<AndroidJavaObject>("getPackageInfo", new object[2] { app.bundleIdDev, 0 });
                 }
                 else
                 {
-                    launchIntent = packageManager.Call<AndroidJavaObject>("getPackageInfo", new object[2] { app.bundleId, 0 });
+                    packageInfo = packageManager.Call<AndroidJavaObject>("getPackageInfo", new object[2] { app.bundleId, 0 });
                 }
 
-                if (launchIntent != null)
+                if (packageInfo != null)
                 {
                     appExists = true;
-                    launchIntent.Dispose();
+                    packageInfo.Dispose();
                 }
             }
             catch (AndroidJavaException e)
@@ -125,9 +125,7 @@ namespace Zalrania.MobileInterop
 
         private static void DownloadApp(AppInfo app)
         {
-            string url = "";
-
-            url = app.playStoreUrl;
+            string url = app.playStoreUrl;
 
             Debug.Log("Zalrania Interop >> DownloadApp >> " + url);
 
