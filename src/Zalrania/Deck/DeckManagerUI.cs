@@ -84,9 +84,6 @@ namespace Zalrania.Deck
 				// calculate the boundaries of the clickable menu canvas
 				Rect clickableCanvas = new Rect(corners[0].x, corners[0].y, corners[2].x - corners[1].x, corners[1].y - corners[0].y);
 
-				// convert y mouse coordinate to measure properly touch events
-				Vector2 mouseCoords = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-
 				// hide burger menu when an area outside the menu is touched
 				if (!clickableCanvas.Contains(Input.mousePosition))
 				{

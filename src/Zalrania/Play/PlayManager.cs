@@ -356,8 +356,8 @@ public class PlayManager : MonoBehaviour
 
     void HandleDrag()
     {
-        bool t = explorer.TestDrop(playManagerUI.draggableCharacterUI.dropShadow.transform.position);
-        playManagerUI.draggableCharacterUI.dropShadow.alpha = t ? 1 : 0;
+        bool canDrop = explorer.TestDrop(playManagerUI.draggableCharacterUI.dropShadow.transform.position);
+        playManagerUI.draggableCharacterUI.dropShadow.alpha = canDrop ? 1 : 0;
     }
 
     void HandleDrop()
@@ -402,7 +402,7 @@ public class PlayManager : MonoBehaviour
         rect.height = rect.height * ratio;
         rect.width = rect.width * ratio;
 
-        photoTexture = new Texture2D((int)camera.pixelWidth, (int)camera.pixelHeight);
+        photoTexture = new Texture2D(camera.pixelWidth, camera.pixelHeight);
         photoTexture.ReadPixels(rect, 0, 0);
         RemoveAlpha();
         playManagerUI.SetPhotoPanelSprite(photoTexture);

@@ -165,7 +165,6 @@ namespace Zalrania.Play
                 {
                     dropMenuRect.GetWorldCorners(corners);
                     var rect = new Rect(corners[0].x, corners[0].y, corners[2].x - corners[1].x, corners[1].y - corners[0].y);
-                    var screenPoint = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
                     if (!rect.Contains(Input.mousePosition))
                     {
                         HideBurgerMenu();

@@ -190,27 +190,27 @@ namespace Zalrania.MobileVR.Exploration
                 text.color = Color.Lerp(lerpFromTextCol, lerpToTextCol, lerpTimer);
         }
 
-        void DoTransition(bool enabled)
+        void DoTransition(bool deploy)
         {
             float increment = 2.5f * Time.deltaTime;
             lerpTimer = lerpTimer + increment;
 
-            ButtonTransition(enabled, deckBackgroundImage, deckIconImage, deckText);
-            ButtonTransition(enabled, resetBackgroundImage, resetIconImage, resetText);
-            ButtonTransition(enabled, freeBackgroundImage, freeIconImage, freeText);
-            ButtonTransition(enabled, walkBackgroundImage, walkIconImage, walkText);
-            ButtonTransition(enabled, tourBackgroundImage, tourIconImage, tourText);
-            ButtonTransition(enabled, helpBackgroundImage, helpIconImage, helpText);
+            ButtonTransition(deploy, deckBackgroundImage, deckIconImage, deckText);
+            ButtonTransition(deploy, resetBackgroundImage, resetIconImage, resetText);
+            ButtonTransition(deploy, freeBackgroundImage, freeIconImage, freeText);
+            ButtonTransition(deploy, walkBackgroundImage, walkIconImage, walkText);
+            ButtonTransition(deploy, tourBackgroundImage, tourIconImage, tourText);
+            ButtonTransition(deploy, helpBackgroundImage, helpIconImage, helpText);
 
-            if(enabled)
+            if(deploy)
                 panelBackground.SetActive(true);
 
             if (lerpTimer >= 1)
             {
                 isDeploying = false;
                 lerpTimer = 0f;
-                isDeployed = enabled;
-                if (!enabled)
+                isDeployed = deploy;
+                if (!deploy)
                 {
                     panelBackground.SetActive(false);
                     StereoscopyManager.isActive = true;

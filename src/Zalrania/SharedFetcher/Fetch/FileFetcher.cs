@@ -94,9 +94,9 @@ namespace Zalrania.SharedFetcher.Fetch
 			
 			www.EnableProgression(true, HandleDownloadSize, HandleDownloadProgress);
 
-			string request = SystemInfo.deviceModel + ";" + SystemInfo.operatingSystem + ";" + FetchManager.requestVersionIdentifier;
+			string deviceInfo = SystemInfo.deviceModel + ";" + SystemInfo.operatingSystem + ";" + FetchManager.requestVersionIdentifier;
 		
-			www.SetRequestHeader("X-Device-Info", request.Replace("(", string.Empty).Replace(")", string.Empty));
+			www.SetRequestHeader("X-Device-Info", deviceInfo.Replace("(", string.Empty).Replace(")", string.Empty));
 
 			www.onSuccess.AddListener(this.HandleDownloadSuccess);
 			www.onError.AddListener(this.HandleDownloadError);

@@ -116,8 +116,8 @@ namespace Zalrania.SharedFetcher.Tools
 			// Check if main pack descriptor is empty ?
 			if (packMetadata.models.Count > 0)
 			{
-				var success = StorageManager.SaveTextFile(StorageManager.GetPackPath(packKey), "packdata", JsonUtility.ToJson(packMetadata));
-				if (success != StorageManager.Result.SUCCESS)
+				var result = StorageManager.SaveTextFile(StorageManager.GetPackPath(packKey), "packdata", JsonUtility.ToJson(packMetadata));
+				if (result != StorageManager.Result.SUCCESS)
 				{
 					Debug.LogError("FetchManager >> RemoveModel >> Cannot update Pack models list.");
 					return;
@@ -145,8 +145,8 @@ namespace Zalrania.SharedFetcher.Tools
 			// Check if main pack descriptor is empty ?
 			if (packMetadata.models.Count > 0)
 			{
-				var success = StorageManager.SaveTextFile(StorageManager.GetPackPath(StorageManager.GetPackKey(packId)), "packdata", JsonUtility.ToJson(packMetadata));
-				if (success != StorageManager.Result.SUCCESS)
+				var result = StorageManager.SaveTextFile(StorageManager.GetPackPath(StorageManager.GetPackKey(packId)), "packdata", JsonUtility.ToJson(packMetadata));
+				if (result != StorageManager.Result.SUCCESS)
 				{
 					Debug.LogError("FetchManager >> RemoveModel >> Cannot update Pack models list.");
 					return;
@@ -206,7 +206,7 @@ namespace Zalrania.SharedFetcher.Tools
 						break;
 				}
 			};
-			modelFetcher.onModelProgress += ((progress, total) => { onProgress((float)progress / (float)total, 2f); });
+			modelFetcher.onModelProgress += ((progress, total) => { onProgress(progress / total, 2f); });
 
 			yield return modelFetcher.Fetch();
 		}
@@ -248,7 +248,7 @@ namespace Zalrania.SharedFetcher.Tools
 						break;
 				}
 			};
-			packFetcher.onPackProgress += ((progress, total) => { onProgress((1f + (float)progress / (float)total), 2f); });
+			packFetcher.onPackProgress += ((progress, total) => { onProgress((1f + progress / total), 2f); });
 
 			yield return packFetcher.Fetch();
 			if(packFetcher.status != Fetcher.ErrorSource.SUCCESS)

@@ -107,7 +107,7 @@ namespace Zalrania.Utils.Tools
                     yield return new WaitForEndOfFrame();
                 }
 
-                if ((www.responseCode >= 200L && www.responseCode <= 299L) || (www.responseCode == 0L && string.IsNullOrEmpty(www.error)))
+                if ((www.responseCode >= 200 && www.responseCode <= 299) || (www.responseCode == 0 && string.IsNullOrEmpty(www.error)))
                 {
                     HandleProgression();
                     Log("Success >> " + www.responseCode);

@@ -24,7 +24,7 @@ namespace Zalrania.Utils.Tools.bis
         {
             if (modelID != string.Empty)
             {
-                string path = SetPath();
+                string path = GetCachePath();
                 currentPath = path + modelID;
                 CreateDirectoryIfNotExists(currentPath);
             }
@@ -85,7 +85,7 @@ namespace Zalrania.Utils.Tools.bis
             }
         }
 
-        public static string SetPath()
+        public static string GetCachePath()
         {
             string basePath = Application.persistentDataPath + "/";
             if (Application.platform == RuntimePlatform.OSXPlayer)
@@ -114,7 +114,7 @@ namespace Zalrania.Utils.Tools.bis
 
         public static int GetDirectoriesCount()
         {
-            string path = SetPath();
+            string path = GetCachePath();
             string[] directories = Directory.GetDirectories(path);
 
             return directories.Length;
@@ -122,7 +122,7 @@ namespace Zalrania.Utils.Tools.bis
 
         public static string[] GetDirectoriesNames()
         {
-            string path = SetPath();
+            string path = GetCachePath();
             return Directory.GetDirectories(path);
         }
 
@@ -131,7 +131,7 @@ namespace Zalrania.Utils.Tools.bis
             string path = string.Empty;
             if (pathId != string.Empty)
             {
-                path = SetPath() + pathId;
+                path = GetCachePath() + pathId;
             }
             Debug.Log("DeleteDirectory " + path);
 
@@ -146,7 +146,7 @@ namespace Zalrania.Utils.Tools.bis
             string path = string.Empty;
             if (projectId != string.Empty)
             {
-                path = SetPath() + projectId + "/" + filename;
+                path = GetCachePath() + projectId + "/" + filename;
             }
             else
             {
@@ -169,7 +169,7 @@ namespace Zalrania.Utils.Tools.bis
             }
             else if (pPath != string.Empty)
             {
-                path = SetPath() + pPath + "/snapshot";
+                path = GetCachePath() + pPath + "/snapshot";
             }
             else
             {
@@ -188,7 +188,7 @@ namespace Zalrania.Utils.Tools.bis
             string path = string.Empty;
             if (id != string.Empty)
             {
-                path = SetPath() + id + "/snapshot";
+                path = GetCachePath() + id + "/snapshot";
             }
             else
             {
@@ -204,13 +204,13 @@ namespace Zalrania.Utils.Tools.bis
 
         public static void DeleteCache()
         {
-            string cacheDirectoryPath = SetPath();
+            string cacheDirectoryPath = GetCachePath();
             DeleteDirectoryRecursively(cacheDirectoryPath);
         }
 
         private static void DeleteDirectoryRecursively(string directoryPath)
         {
-            string cachePath = SetPath();
+            string cachePath = GetCachePath();
 
             string[] filePaths = Directory.GetFiles(directoryPath);
             foreach (string filePath in filePaths)
@@ -324,7 +324,7 @@ namespace Zalrania.Utils.Tools.bis
             }
             else
             {
-                path = SetPath() + filePath + "/" + fileName;
+                path = GetCachePath() + filePath + "/" + fileName;
             }
 
             Debug.Log(path);
