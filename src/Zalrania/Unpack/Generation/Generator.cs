@@ -125,10 +125,10 @@ namespace Zalrania.Unpack.Generation
             {
                 BinaryReader reader = new BinaryReader(new MemoryStream(edgesData));
 
-                int num = edgesData.Length / 12;
-                Vector3[] vertices = new Vector3[num];
-                int[] indices = new int[num];
-                for (int i = 0; i < num; i++)
+                int pointCount = edgesData.Length / 12;
+                Vector3[] vertices = new Vector3[pointCount];
+                int[] indices = new int[pointCount];
+                for (int i = 0; i < pointCount; i++)
                 {
                     float x = BitConverter.ToSingle(reader.ReadBytes(4), 0);
                     float y = BitConverter.ToSingle(reader.ReadBytes(4), 0);
@@ -142,23 +142,23 @@ namespace Zalrania.Unpack.Generation
                     indices[i] = i;
                 }
 
-                GameObject gameObject = new GameObject("Edges");
-                gameObject.transform.parent = root;
-                gameObject.transform.localPosition = Vector3.zero;
-                gameObject.transform.localScale = Vector3.one;
-                gameObject.transform.rotation = Quaternion.identity;
+                GameObject edgesObject = new GameObject("Edges");
+                edgesObject.transform.parent = root;
+                edgesObject.transform.localPosition = Vector3.zero;
+                edgesObject.transform.localScale = Vector3.one;
+                edgesObject.transform.rotation = Quaternion.identity;
 
                 var mesh = new Mesh();
                 mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
                 mesh.vertices = vertices;
                 mesh.SetIndices(indices, MeshTopology.Lines, 0, true);
 
-                var meshFilter = gameObject.AddComponent<MeshFilter>();
+                var meshFilter = edgesObject.AddComponent<MeshFilter>();
                 meshFilter.sharedMesh = mesh;
-                var meshRenderer = gameObject.AddComponent<MeshRenderer>();
+                var meshRenderer = edgesObject.AddComponent<MeshRenderer>();
                 meshRenderer.material = new Material(Blender.shaderEdges);
 
-                onEdges.Invoke(gameObject);
+                onEdges.Invoke(edgesObject);
             }
             else
             {
@@ -211,22 +211,22 @@ namespace Zalrania.Unpack.Generation
             Resources.UnloadUnusedAssets();
         }
 
-        public void GenerateGroup(KubFormat kub, int ii)
+        public void GenerateGroup(KubFormat kub, int groupIndex)
         {
-            if (ii == 0)
+            if (groupIndex == 0)
             {
                 GenerateMaterials(kub);
             }
 
-            GameObject gameObject = pooler.GetGameObject();
-            generatedObjects.Add(gameObject);
+            GameObject groupObject = pooler.GetGameObject();
+            generatedObjects.Add(groupObject);
 
-            KubGroup kubGroup = kub.groups[ii];
-            gameObject.name = "Group" + ii;
-            gameObject.transform.parent = root;
-            gameObject.transform.localPosition = Vector3.zero;
-            gameObject.transform.localScale = Vector3.one;
-            gameObject.transform.rotation = Quaternion.identity;
+            KubGroup kubGroup = kub.groups[groupIndex];
+            groupObject.name = "Group" + groupIndex;
+            groupObject.transform.parent = root;
+            groupObject.transform.localPosition = Vector3.zero;
+            groupObject.transform.localScale = Vector3.one;
+            groupObject.transform.rotation = Quaternion.identity;
             int totalVertexCount = 0;
             int totalTriangleVertexCount = 0;
             for (uint j = kubGroup.firstNode; j < kubGroup.firstNode + kubGroup.nodeCount; j++)
@@ -245,8 +245,8 @@ namespace Zalrania.Unpack.Generation
             BitArray flags = new BitArray(new byte[] { kubModelToCheck.flag });
 
             bool hasColors = flags[0];
-            bool hasUnwarpedUvs = flags[1];
-            bool hasUvs = flags[2];
+            bool hasUvs = flags[1];
+            bool hasUv2 = flags[2];
 
             Vector2[] uvs = null;
             Vector2[] uvs2 = null;
@@ -255,10 +255,10 @@ namespace Zalrania.Unpack.Generation
             {
                 colors32 = new Color32[totalVertexCount];
             }
-            if (hasUnwarpedUvs)
+            if (hasUvs)
             {
                 uvs = new Vector2[totalVertexCount];
-                if (hasUvs)
+                if (hasUv2)
                 {
                     uvs2 = new Vector2[totalVertexCount];
                 }
@@ -272,29 +272,29 @@ namespace Zalrania.Unpack.Generation
                 uint model = kubNode.model;
                 KubModel kubModel = kub.models[model];
 
-                for (int l = 0; l < kubModel.GetVertCount(); l++)
+                for (int vertexIndex = 0; vertexIndex < kubModel.GetVertCount(); vertexIndex++)
                 {
-                    Vector3 vertex = kubModel.GetVertex(l) * kub.scale;
-                    Vector3 normal = kubModel.GetNormal(l);
+                    Vector3 vertex = kubModel.GetVertex(vertexIndex) * kub.scale;
+                    Vector3 normal = kubModel.GetNormal(vertexIndex);
                     if (!kubGroup.isBillboard)
                     {
-                        vertices[vertexOffset + l] = kubNode.transformMatrix.MultiplyPoint(vertex);
-                        normals[vertexOffset + l] = kubNode.transformMatrix.inverse.transpose.MultiplyVector(normal);
+                        vertices[vertexOffset + vertexIndex] = kubNode.transformMatrix.MultiplyPoint(vertex);
+                        normals[vertexOffset + vertexIndex] = kubNode.transformMatrix.inverse.transpose.MultiplyVector(normal);
                         continue;
                     }
 
-                    vertices[vertexOffset + l] = vertex;
-                    normals[vertexOffset + l] = normal;
+                    vertices[vertexOffset + vertexIndex] = vertex;
+                    normals[vertexOffset + vertexIndex] = normal;
                 }
 
-                if (hasUnwarpedUvs)
+                if (hasUvs)
                 {
-                    for (int n = 0; n < kubModel.GetVertCount(); n++)
+                    for (int uvIndex = 0; uvIndex < kubModel.GetVertCount(); uvIndex++)
                     {
-                        uvs[vertexOffset + n] = kubModel.GetUV(n);
+                        uvs[vertexOffset + uvIndex] = kubModel.GetUV(uvIndex);
                     }
 
-                    if (hasUvs)
+                    if (hasUv2)
                     {
                         for (int uv2Index = 0; uv2Index < kubModel.GetVertCount(); uv2Index++)
                         {
@@ -315,27 +315,27 @@ namespace Zalrania.Unpack.Generation
                 ushort thirdCorner = 2;
                 if (kubNode.transformMatrix.determinant < 0f)
                 {
-                    secondCorner = (ushort)(secondCorner + 1);
-                    thirdCorner = (ushort)(thirdCorner - 1);
+                    secondCorner++;
+                    thirdCorner--;
                 }
 
                 for (int tri = 0; tri < kubModel.GetTriVertCount(); tri += 3)
                 {
-                    int index = kubModel.GetTriangleVertexIndex(tri);
-                    int index2 = kubModel.GetTriangleVertexIndex(tri + secondCorner);
-                    int index3 = kubModel.GetTriangleVertexIndex(tri + thirdCorner);
+                    int firstIndex = kubModel.GetTriangleVertexIndex(tri);
+                    int secondIndex = kubModel.GetTriangleVertexIndex(tri + secondCorner);
+                    int thirdIndex = kubModel.GetTriangleVertexIndex(tri + thirdCorner);
 
                     // mirror faces
                     if (kubModel.hasReversedTriangles)
                     {
-                        var temp = index3;
-                        index3 = index2;
-                        index2 = temp;
+                        var temp = thirdIndex;
+                        thirdIndex = secondIndex;
+                        secondIndex = temp;
                     }
 
-                    indices[triangleOffset + tri] = vertexOffset + index;
-                    indices[triangleOffset + tri + 1] = vertexOffset + index2;
-                    indices[triangleOffset + tri + 2] = vertexOffset + index3;
+                    indices[triangleOffset + tri] = vertexOffset + firstIndex;
+                    indices[triangleOffset + tri + 1] = vertexOffset + secondIndex;
+                    indices[triangleOffset + tri + 2] = vertexOffset + thirdIndex;
                 }
 
                 vertexOffset += kubModel.GetVertCount();
@@ -346,10 +346,10 @@ namespace Zalrania.Unpack.Generation
             mesh.vertices = vertices;
             mesh.normals = normals;
 
-            if (hasUnwarpedUvs)
+            if (hasUvs)
             {
                 mesh.uv = uvs;
-                if (hasUvs)
+                if (hasUv2)
                 {
                     mesh.uv2 = uvs2;
                 }
@@ -363,15 +363,15 @@ namespace Zalrania.Unpack.Generation
             mesh.triangles = indices;
             mesh.RecalculateBounds();
 
-            MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
+            MeshFilter meshFilter = groupObject.GetComponent<MeshFilter>();
             meshFilter.sharedMesh = mesh;
 
-            MeshRenderer meshRenderer = gameObject.GetComponent<MeshRenderer>();
+            MeshRenderer meshRenderer = groupObject.GetComponent<MeshRenderer>();
             meshRenderer.material = materials[kubGroup.material];
 
-            onGroup.Invoke(gameObject);
+            onGroup.Invoke(groupObject);
 
-            geoProgress = (float)(ii + 1) / kubParser.GroupCount;
+            geoProgress = (float)(groupIndex + 1) / kubParser.GroupCount;
             onProgress.Invoke((geoProgress + texProgress) / 2f);
 
             meshRenderer.enabled = true;
@@ -379,13 +379,13 @@ namespace Zalrania.Unpack.Generation
 
         private void GenerateMaterials(KubFormat kub)
         {
-            Dictionary<KubShaderEnum, BlendMode> dictionary = new Dictionary<KubShaderEnum, BlendMode>();
-            dictionary[KubShaderEnum.NORMAL] = BlendMode.Opaque;
-            dictionary[KubShaderEnum.ALPHA] = BlendMode.Transparent;
-            dictionary[KubShaderEnum.ALPHATEST] = BlendMode.Cutout;
-            dictionary[KubShaderEnum.NORMAL_DISTORTED] = BlendMode.OpaqueDistorted;
-            dictionary[KubShaderEnum.ALPHA_DISTORTED] = BlendMode.TransparentDistorted;
-            dictionary[KubShaderEnum.ALPHATEST_DISTORTED] = BlendMode.CutoutDistorted;
+            Dictionary<KubShaderEnum, BlendMode> blendModes = new Dictionary<KubShaderEnum, BlendMode>();
+            blendModes[KubShaderEnum.NORMAL] = BlendMode.Opaque;
+            blendModes[KubShaderEnum.ALPHA] = BlendMode.Transparent;
+            blendModes[KubShaderEnum.ALPHATEST] = BlendMode.Cutout;
+            blendModes[KubShaderEnum.NORMAL_DISTORTED] = BlendMode.OpaqueDistorted;
+            blendModes[KubShaderEnum.ALPHA_DISTORTED] = BlendMode.TransparentDistorted;
+            blendModes[KubShaderEnum.ALPHATEST_DISTORTED] = BlendMode.CutoutDistorted;
             materials = new Material[kub.materials.Length];
 
             for (int i = 0; i < materials.Length; i++)
@@ -441,7 +441,7 @@ namespace Zalrania.Unpack.Generation
                 }
 
                 mat.shader = shader;
-                Blender.Setup(mat, dictionary[(KubShaderEnum)kubMaterial.shader]);
+                Blender.Setup(mat, blendModes[(KubShaderEnum)kubMaterial.shader]);
 
                 var color = new Color32(kubMaterial.colorR, kubMaterial.colorG, kubMaterial.colorB, kubMaterial.colorA);
                 mat.SetColor("_Color", color);

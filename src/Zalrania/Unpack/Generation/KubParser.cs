@@ -158,7 +158,7 @@ public class KubParser : ScriptableObject {
 			return (int)br.BaseStream.Position;
 		};
 		DelegateFastForward FastForward = delegate(long count, byte encoding){
-			long bytesCount = count * (long)encoding;
+			long bytesCount = count * encoding;
 			br.BaseStream.Seek(bytesCount, SeekOrigin.Current);
 		};
 
@@ -172,7 +172,7 @@ public class KubParser : ScriptableObject {
 
 			var hasColors         = bits [0];
 			var hasUV             = bits [1];
-			var hasAnyNormal      = bits [2];
+			var hasUV2           = bits [2];
 			var hasOneColor       = bits [3];
 			var hasOneNormal      = bits [4];
 
@@ -259,7 +259,7 @@ public class KubParser : ScriptableObject {
 				model.hasReversedTriangles = true;
 			} else {
 
-				uint faceCount = ReadUInt32();
+				uint stripCount = ReadUInt32();
 
 				ushort[] indices = new ushort[3];
 				List<ushort> allIndices = new List<ushort>();
@@ -267,7 +267,7 @@ public class KubParser : ScriptableObject {
 
 				bool orderFlag = false;
 
-				for (int i = 0; i < faceCount; i++) {
+				for (int i = 0; i < stripCount; i++) {
 					runLength = ReadUInt16();
 
 					if (vertCount <= 256) {
@@ -342,9 +342,9 @@ public class KubParser : ScriptableObject {
 					Debug.LogError("Cannot decode list of "+fanCount+" fans. Fan decoding not implemented.");
 				}
 
-				var lastCount = ReadUInt32();
+				var triangleCount = ReadUInt32();
 
-				for (int i = 0; i < lastCount; i++) {
+				for (int i = 0; i < triangleCount; i++) {
 
 					if (vertCount <= 256) {
 						indices[0] = ReadByte();
@@ -422,14 +422,14 @@ public class KubParser : ScriptableObject {
 		/* header */
 		ushort headerSize = ReadUInt16();
 		uint firmware = ReadUInt32();
-		byte id = ReadByte();
+		byte version = ReadByte();
 
 		if(headerSize != HeaderSize)
 			throw new Exception("Header size mismatch (is " + headerSize + ", should be " + HeaderSize.ToString() + ")");
 		if(firmware % 30 != 0)
 			throw new Exception("Unknown firmware version " + firmware);
-		if(id != KubBinVersion)
-			throw new Exception("Kub.bin version mismatch : is " + id + ", should be " + KubBinVersion.ToString() );
+		if(version != KubBinVersion)
+			throw new Exception("Kub.bin version mismatch : is " + version + ", should be " + KubBinVersion.ToString() );
 
 
 		/* meta (unknown start section, always 0) */
