@@ -145,7 +145,8 @@ namespace Zalrania.SharedFetcher.Fetch
 				overwrite = true;
 			}
 
-			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/version.json", this.packPath, "version.json", false, overwrite);
+			string packBaseUrl = this.packUrl.TrimEnd('/');
+			yield return this.DownloadFile(packBaseUrl + "/version.json", this.packPath, "version.json", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 			
 			if(!CheckPackVersion(this.packKey))
@@ -154,16 +155,16 @@ namespace Zalrania.SharedFetcher.Fetch
 				yield break;
 			}
 
-			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/metadata.json", this.packPath, "metadata.json", false, overwrite);
+			yield return this.DownloadFile(packBaseUrl + "/metadata.json", this.packPath, "metadata.json", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/kub.bin", this.packPath, "kub.bin", false, overwrite);
+			yield return this.DownloadFile(packBaseUrl + "/kub.bin", this.packPath, "kub.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/etc1.bin", this.packPath, "etc1.bin", false, overwrite);
+			yield return this.DownloadFile(packBaseUrl + "/etc1.bin", this.packPath, "etc1.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 
-			yield return this.DownloadFile(this.packUrl.TrimEnd('/') + "/edges.bin", this.packPath, "edges.bin", false, overwrite);
+			yield return this.DownloadFile(packBaseUrl + "/edges.bin", this.packPath, "edges.bin", false, overwrite);
 			if(this.status != ErrorSource.SUCCESS) yield break;
 			
 			this.WritePackdata();
